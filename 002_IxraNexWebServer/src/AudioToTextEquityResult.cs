@@ -1,0 +1,16 @@
+namespace IxraNex.WebServer
+{
+    public class AudioToTextEquityResult
+    {
+        public int status { get; set; }
+        public string message { get; set; }
+        public AudioToTexteQuityData data { get; set; }
+    }
+    /// <summary>
+    /// This class is the data wrapper, and it holds only the equity part of the quota response.
+    /// </summary>
+    public class AudioToTexteQuityData
+    {
+        public AudioToTextEquity equity { get; set; }
+    }
+}
