@@ -131,7 +131,7 @@ namespace IxraNex.WebServer
         /// <param name="uniqId">文件唯一标识</param>
         /// <param name="time">音频时长</param>
         /// <returns>转写结果</returns>
-        public async Task<AudioToTextItem> AiAudioToText(string uniqId, double time)
+        public async Task<AudioToTextResult.AudioToTextItem> AiAudioToText(string uniqId, double time)
         {
             // Each run resets progress to 1, so one instance may be reused for several files, but
             // not concurrently, since taskId and aiParams are shared.

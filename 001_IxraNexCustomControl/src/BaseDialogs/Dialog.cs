@@ -14,7 +14,8 @@ namespace IxraNex.CustomControl.BaseDialogs
         None,
         OK,
         Cancel,
-        Close
+        Close,
+        No
     }
 
     public class Dialog : UserControl
