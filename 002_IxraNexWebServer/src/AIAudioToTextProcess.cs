@@ -483,7 +483,7 @@ namespace IxraNex.WebServer
                 }
                 else
                 {
-                    throw new WebServerException(function, "data.Status is not 200", url, HttpHelper.GetMethod, rst.Code, rst.JsonStr, rst.Exception)
+                    throw new WebServerException(function, "data.Status is not 200", url, HttpHelper.PostMethod, rst.Code, rst.JsonStr, rst.Exception)
                     {
                         ErrorCode = model.status.ToString()
                     };

@@ -174,7 +174,7 @@ namespace IxraNex.WebServer
                     return getResult;
                 }
 
-                throw new WebServerException(function, $"data.status is not 200", url, HttpHelper.DeleteMethod,
+                throw new WebServerException(function, $"data.status is not 200", url, HttpHelper.PutMethod,
                     result.Code, result.JsonStr, result.Exception);
             }
 
@@ -183,7 +183,7 @@ namespace IxraNex.WebServer
                 throw result.Exception; // 抛出原始异常
             }
 
-            throw new WebServerException(function, result.Error, url, HttpHelper.DeleteMethod, result.Code, result.JsonStr,
+            throw new WebServerException(function, result.Error, url, HttpHelper.PutMethod, result.Code, result.JsonStr,
                 result.Exception);
 
 

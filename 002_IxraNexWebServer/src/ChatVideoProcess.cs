@@ -33,8 +33,7 @@ namespace IxraNex.WebServer
         }
         protected Dictionary<string, string> chatVideoParams = new Dictionary<string, string>();
         /// <summary>
-        /// This must be called before any URL is first read, because GoConfig keeps the first URL
-        /// it builds.
+        /// Switches the domain of all following requests; GoConfig builds each URL again after it.
         /// </summary>
         public static void InitArea(bool isCn, bool isTest = false)
         {

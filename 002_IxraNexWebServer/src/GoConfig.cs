@@ -2,7 +2,7 @@ using System;
 
 namespace IxraNex.WebServer
 {
-    internal class GoConfig
+    public class GoConfig
     {
         /// <summary>
         /// This stays null until ChangedDomain runs, and formatting a URL before then throws.
@@ -21,10 +21,11 @@ namespace IxraNex.WebServer
 
         public static void ChangedDomain(bool isCn, bool isTest)
         {
-            // Only the domain is switched here, and URLs already built in the fields below are not
-            // cleared. A domain change after the first use therefore has no effect on those
-            // endpoints.
+            // The URLs already built in the fields below are cleared with the domain switch, so the
+            // next read of each endpoint builds it again on the new domain.
             IxraNexDomain = isCn ? cnDomain: overseaDomain;
+            authenticationsUrl = audioRecognitionUrl = textToSpeechOpenUrl = textToSpeechAuthUrl = null;
+            equityUrl = chatVideoUrl = messageUrl = null;
             if (isTest)
             {
                 IxraNexDomain = IxraNexDomain.Replace("//", "//dev");
@@ -34,8 +35,8 @@ namespace IxraNex.WebServer
         {
             get
             {
-                // The URL is built on first read from whatever domain is current at that moment.
-                // The lazy caching is not thread-synchronized, but concurrent first reads build
+                // The URL is built on first read from whatever domain is current at that moment,
+                // and kept until the next ChangedDomain. The lazy caching is not thread-synchronized, but concurrent first reads build
                 // the same value.
                 if (string.IsNullOrEmpty(authenticationsUrl))
                 {

@@ -26,11 +26,11 @@ namespace IxraNex.WebServer.Exceptions
         private int code;
 
         /// <summary>
-        /// The function argument is never stored; Function and Body are only set when assigned
-        /// afterwards, and Data then gets their keys.
+        /// Body is only set when assigned afterwards, and Data then gets its key.
         /// </summary>
         public WebServerException(string function, string message, string url, string method, int code, string response, Exception innerException) : base(message, innerException)
         {
+            this.Function = function;
             this.Url = url;
             this.Method = method;
             this.Code = code;
