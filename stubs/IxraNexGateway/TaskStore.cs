@@ -1,0 +1,107 @@
+/*
+ * Stand-in gateway task store. A POST creates a task; each GET of it moves its progress on by half
+ * until state 1 (done). A task whose input lacks what the work needs ends with state -1 instead.
+ */
+using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
+
+namespace IxraNexGateway;
+
+public class GatewayTask
+{
+    private static int lastNumber;
+
+    public GatewayTask(string kind, JsonObject input, string failure)
+    {
+        Kind = kind;
+        Input = input;
+        Failure = failure;
+        Number = Interlocked.Increment(ref lastNumber);
+        TaskId = Guid.NewGuid().ToString("N");
+        CreatedAt = UpdatedAt = Gateway.Now();
+    }
+
+    public string Kind { get; }
+    public JsonObject Input { get; }
+    /// <summary>Why the task fails, or null when it can be done.</summary>
+    public string Failure { get; }
+    public int Number { get; }
+    public string TaskId { get; }
+    public int State { get; private set; }
+    public int Progress { get; private set; }
+    public long CreatedAt { get; }
+    public long UpdatedAt { get; private set; }
+    /// <summary>Results and edits kept by the task, such as its title or saved content.</summary>
+    public Dictionary<string, string> Values { get; } = new();
+    public List<ChatMessage> Messages { get; } = new();
+
+    public bool Done => State == 1;
+
+    public void Advance()
+    {
+        if (State == 1 || State < 0)
+        {
+            return;
+        }
+        if (Failure != null)
+        {
+            State = -1;
+            return;
+        }
+        Progress = Math.Min(100, Progress + 50);
+        State = Progress == 100 ? 1 : 2;
+    }
+
+    public string Value(string key, Func<string> compute) => Values.TryGetValue(key, out var value) ? value : compute();
+
+    public void Set(string key, string value)
+    {
+        Values[key] = value;
+        UpdatedAt = Gateway.Now();
+    }
+}
+
+public class ChatMessage
+{
+    public string MessageId { get; } = Guid.NewGuid().ToString("N");
+    public string Prompt { get; set; }
+    public string Answer { get; set; }
+    public long CreatedAt { get; } = Gateway.Now();
+
+    public object ToModel(string taskId) => new
+    {
+        message_id = MessageId,
+        task_id = taskId,
+        prompt = Prompt,
+        answer = new { text = Answer, sources = Array.Empty<object>() },
+        state = 1,
+        error = "",
+        created_at = CreatedAt
+    };
+}
+
+public static class TaskStore
+{
+    private static readonly ConcurrentDictionary<string, GatewayTask> tasks = new();
+
+    public static GatewayTask Create(string kind, JsonObject input, string failure = null)
+    {
+        var task = new GatewayTask(kind, input, failure);
+        tasks[task.TaskId] = task;
+        return task;
+    }
+
+    /// <summary>Finds a task of a kind by its task id or by its number.</summary>
+    public static GatewayTask Find(string kind, string id)
+    {
+        return tasks.Values.FirstOrDefault(t => t.Kind == kind && (t.TaskId == id || t.Number.ToString() == id));
+    }
+
+    /// <summary>Tasks of a kind, last updated first.</summary>
+    public static IEnumerable<GatewayTask> All(string kind)
+    {
+        return tasks.Values.Where(t => t.Kind == kind).OrderByDescending(t => t.UpdatedAt).ThenByDescending(t => t.Number);
+    }
+
+    public static bool Remove(GatewayTask task) => task != null && tasks.TryRemove(task.TaskId, out _);
+}
