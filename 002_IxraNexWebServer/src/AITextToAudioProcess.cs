@@ -157,8 +157,7 @@ public class AITextToAudioProcess
             }
             else
             {
-                // The request is a POST, but the exception records the GET method.
-                throw new WebServerException(function, httpResult.Error, url, HttpHelper.GetMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
+                throw new WebServerException(function, httpResult.Error, url, HttpHelper.PostMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
             }
         }
         catch (Exception httpRequestEx)
@@ -840,7 +839,7 @@ public class AITextToAudioProcess
             }
             else
             {
-                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.DeleteMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
+                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.PostMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
             }
         }
         else
@@ -848,7 +847,7 @@ public class AITextToAudioProcess
             if (httpResult.Exception is TaskCanceledException)
                 throw httpResult.Exception;
             else
-                throw new WebServerException(function, httpResult.Error, url, HttpHelper.DeleteMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
+                throw new WebServerException(function, httpResult.Error, url, HttpHelper.PostMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
         }
     }
 
@@ -871,8 +870,7 @@ public class AITextToAudioProcess
             }
             else
             {
-                // The exception records the delete method even though the request is a PUT.
-                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.DeleteMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
+                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.PutMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
             }
         }
         else
@@ -880,7 +878,7 @@ public class AITextToAudioProcess
             if (httpResult.Exception is TaskCanceledException)
                 throw httpResult.Exception;
             else
-                throw new WebServerException(function, httpResult.Error, url, HttpHelper.DeleteMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
+                throw new WebServerException(function, httpResult.Error, url, HttpHelper.PutMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
         }
     }
 }
