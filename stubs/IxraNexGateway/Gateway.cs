@@ -37,6 +37,7 @@ public static class Gateway
         });
         var api = app.MapGroup(PathBase);
         AudioRoutes.Map(api);
+        SpeechRoutes.Map(api, app);
         return app;
     }
 
