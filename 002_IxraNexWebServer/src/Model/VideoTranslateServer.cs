@@ -1207,7 +1207,7 @@ namespace IxraNex.WebServer.Model
                 {
                     return true;
                 }
-                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.DeleteMethod, result.Code, result.JsonStr, result.Exception);
+                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.PutMethod, result.Code, result.JsonStr, result.Exception);
 
             }
             if (result.Exception is TaskCanceledException)
@@ -1215,7 +1215,7 @@ namespace IxraNex.WebServer.Model
                 throw result.Exception;
             }
 
-            throw new WebServerException(function, result.Error, url, HttpHelper.DeleteMethod, result.Code, result.JsonStr, result.Exception);
+            throw new WebServerException(function, result.Error, url, HttpHelper.PutMethod, result.Code, result.JsonStr, result.Exception);
         }
 
         protected static int AwaitTaskDelay
