@@ -38,6 +38,8 @@ public static class Gateway
         var api = app.MapGroup(PathBase);
         AudioRoutes.Map(api);
         SpeechRoutes.Map(api, app);
+        ChatVideoRoutes.Map(api);
+        VideoTranslationRoutes.Map(api);
         return app;
     }
 

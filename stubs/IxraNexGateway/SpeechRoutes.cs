@@ -98,7 +98,7 @@ public static class SpeechRoutes
         return Reply(new { task_id = "", estimated_time = 0, prohibited_words = new List<string>() });
     }
 
-    static int Milliseconds(string text) => Math.Max(500, text.Length * 50);
+    public static int Milliseconds(string text) => Math.Max(500, text.Length * 50);
 
     /// <summary>A silent 8 kHz, 8-bit mono WAV as long as the text would take to speak.</summary>
     static byte[] Wave(string text)
@@ -123,7 +123,7 @@ public static class SpeechRoutes
         return stream.ToArray();
     }
 
-    static string FileUrl(HttpRequest request, GatewayTask t) => $"{request.Scheme}://{request.Host}/files/{t.TaskId}.wav";
+    public static string FileUrl(HttpRequest request, GatewayTask t) => $"{request.Scheme}://{request.Host}/files/{t.TaskId}.wav";
 
     static List<string> ProhibitedIn(string text) =>
         Prohibited.Where(w => Regex.IsMatch(text, $@"\b{w}\b", RegexOptions.IgnoreCase)).ToList();
@@ -242,8 +242,8 @@ public static class SpeechRoutes
     {
         app.MapGet("/files/{id}.wav", (string id) =>
         {
-            var task = TaskStore.Find(SpeechKind, id) ?? TaskStore.Find(SynthesisKind, id);
-            return task is { Done: true } ? Results.File(Wave(task.Values["text"]), "audio/wav") : Results.NotFound();
+            var task = TaskStore.Get(id);
+            return task is { Done: true } && task.Values.ContainsKey("text") ? Results.File(Wave(task.Values["text"]), "audio/wav") : Results.NotFound();
         });
         api.MapGet(Open + "/voice/languages", () => Reply(Languages.Select(l => new { code = l.Key, title = l.Value }).ToList()));
         api.MapGet(Open + "/voice/categories", (string language) =>

@@ -34,6 +34,8 @@ public class GatewayTask
     /// <summary>Results and edits kept by the task, such as its title or saved content.</summary>
     public Dictionary<string, string> Values { get; } = new();
     public List<ChatMessage> Messages { get; } = new();
+    /// <summary>Fields of the task's model that later updates changed.</summary>
+    public JsonObject Changes { get; } = new();
 
     public bool Done => State == 1;
 
@@ -58,6 +60,22 @@ public class GatewayTask
     {
         Values[key] = value;
         UpdatedAt = Gateway.Now();
+    }
+
+    public void Change(string key, JsonNode value)
+    {
+        Changes[key] = value?.DeepClone();
+        UpdatedAt = Gateway.Now();
+    }
+
+    /// <summary>Applies the changed fields that the model has.</summary>
+    public JsonObject WithChanges(JsonObject model)
+    {
+        foreach (var (key, value) in Changes.Where(c => model.ContainsKey(c.Key)))
+        {
+            model[key] = value?.DeepClone();
+        }
+        return model;
     }
 }
 
@@ -102,6 +120,8 @@ public static class TaskStore
     {
         return tasks.Values.Where(t => t.Kind == kind).OrderByDescending(t => t.UpdatedAt).ThenByDescending(t => t.Number);
     }
+
+    public static GatewayTask Get(string taskId) => taskId != null && tasks.TryGetValue(taskId, out var task) ? task : null;
 
     public static bool Remove(GatewayTask task) => task != null && tasks.TryRemove(task.TaskId, out _);
 }
