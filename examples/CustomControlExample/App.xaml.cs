@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CustomControlExample
+{
+    public partial class App : Application
+    {
+    }
+}
