@@ -121,13 +121,7 @@ public static class AudioRoutes
             var found = TaskStore.All(Kind).Where(t => string.IsNullOrEmpty(search) || Title(t).Contains(search, StringComparison.OrdinalIgnoreCase));
             return Reply(List(found, request.Query("page", 1), request.Query("per_page", 20)));
         });
-        api.MapGet(Documents + "/{id}", (string id) =>
-        {
-            var task = TaskStore.Find(Kind, id);
-            if (task == null) return NotFound();
-            task.Advance();
-            return Reply(Item(task));
-        });
+        api.MapGet(Documents + "/{id}", (string id) => TaskStore.Poll(Kind, id, Item));
         api.MapPut(Documents + "/{id}", async (string id, HttpRequest request) =>
         {
             var task = TaskStore.Find(Kind, id);
@@ -140,13 +134,7 @@ public static class AudioRoutes
             return Reply(List(new[] { task }, 1, 1));
         });
         api.MapDelete(Documents + "/{id}", (string id) => TaskStore.Remove(TaskStore.Find(Kind, id)) ? Reply(null) : NotFound());
-        api.MapPost(Documents + "/batch/delete", async (HttpRequest request) =>
-        {
-            var tasks = ((await Body(request))["task_ids"] as JsonArray ?? new JsonArray()).Select(id => TaskStore.Find(Kind, id?.ToString())).ToList();
-            if (tasks.Count == 0 || tasks.Contains(null)) return NotFound();
-            tasks.ForEach(t => TaskStore.Remove(t));
-            return Reply(new { task_id = "" });
-        });
+        api.MapPost(Documents + "/batch/delete", (HttpRequest request) => TaskStore.BatchDelete(Kind, request, new { task_id = "" }));
         api.MapPost("ai/audio/recognition/automatic/qaq", async (HttpRequest request) =>
         {
             var task = TaskStore.Find(Kind, (await Body(request)).Text("task_id"));

@@ -67,18 +67,12 @@ public static class ChatVideoRoutes
             var task = TaskStore.Create(Kind, input, input.Text("uniqid") == "" ? "uniqid is empty" : null);
             return Reply(new { conversation_id = task.TaskId, title = input.Text("title"), language = input.Text("language") });
         });
-        api.MapGet(Conversations + "/{id}", (string id) =>
+        api.MapGet(Conversations + "/{id}", (string id) => TaskStore.Poll(Kind, id, task => new
         {
-            var task = TaskStore.Find(Kind, id);
-            if (task == null) return NotFound();
-            task.Advance();
-            return Reply(new
-            {
-                conversation_id = task.TaskId, task_type = 1, state = task.State, progress = task.Progress,
-                polishing_text = task.Done ? Text(task) : "", content_text = task.Done ? Text(task) : "", content_srt = task.Done ? Srt(task) : "",
-                result = (object)null
-            });
-        });
+            conversation_id = task.TaskId, task_type = 1, state = task.State, progress = task.Progress,
+            polishing_text = task.Done ? Text(task) : "", content_text = task.Done ? Text(task) : "", content_srt = task.Done ? Srt(task) : "",
+            result = (object)null
+        }));
         api.MapPut(Conversations + "/{id}", async (string id, HttpRequest request) =>
         {
             var task = TaskStore.Find(Kind, id);

@@ -67,6 +67,12 @@ public static class SpeechRoutes
         return "en";
     }
 
+    public static IResult LanguageList() => Reply(Languages.Select(l => new { code = l.Key, title = l.Value }).ToList());
+
+    /// <summary>The categories of the voices in a language, or of all voices when none is given.</summary>
+    public static IResult Categories(string language) =>
+        Reply(new { categories = Voices.Where(v => string.IsNullOrEmpty(language) || v.Language == language).Select(v => v.Category).Distinct().ToList() });
+
     public static object VoiceModel(Voice v) => new
     {
         id = v.Id,
@@ -230,14 +236,6 @@ public static class SpeechRoutes
     static object History(HttpRequest request, List<GatewayTask> tasks, int page, int perPage) =>
         new { items = Page(tasks, page, perPage).Select(t => HistoryItem(request, t)).ToList(), total_count = tasks.Count, page, per_page = perPage };
 
-    static IResult Poll(string kind, string id, Func<GatewayTask, object> model)
-    {
-        var task = TaskStore.Find(kind, id);
-        if (task == null) return NotFound();
-        task.Advance();
-        return Reply(model(task));
-    }
-
     public static void Map(RouteGroupBuilder api, WebApplication app)
     {
         app.MapGet("/files/{id}.wav", (string id) =>
@@ -245,9 +243,8 @@ public static class SpeechRoutes
             var task = TaskStore.Get(id);
             return task is { Done: true } && task.Values.ContainsKey("text") ? Results.File(Wave(task.Values["text"]), "audio/wav") : Results.NotFound();
         });
-        api.MapGet(Open + "/voice/languages", () => Reply(Languages.Select(l => new { code = l.Key, title = l.Value }).ToList()));
-        api.MapGet(Open + "/voice/categories", (string language) =>
-            Reply(new { categories = Voices.Where(v => string.IsNullOrEmpty(language) || v.Language == language).Select(v => v.Category).Distinct().ToList() }));
+        api.MapGet(Open + "/voice/languages", LanguageList);
+        api.MapGet(Open + "/voice/categories", Categories);
         api.MapGet(Auth + "/voices", (HttpRequest request) => Reply(VoiceList(request, "text_language")));
         api.MapPost(Auth + "/voice/favorites", async (HttpRequest request) => PostFavourite(await Body(request)));
         api.MapGet(Open + "/story/keyword", (HttpRequest request) =>
@@ -279,7 +276,7 @@ public static class SpeechRoutes
             var task = TaskStore.Create(TranslationKind, input, input.Text("content") == "" || input.Text("language") == "" ? "nothing to translate" : null);
             return Reply(new { task_id = task.TaskId });
         });
-        api.MapGet(Auth + "/translations/{id}", (string id) => Poll(TranslationKind, id, t => new
+        api.MapGet(Auth + "/translations/{id}", (string id) => TaskStore.Poll(TranslationKind, id, t => new
         {
             task_id = t.TaskId, state = t.State, progress = t.Progress, language = t.Input.Text("language"),
             content = t.Done ? $"[{t.Input.Text("language")}] {t.Input.Text("content")}" : ""
@@ -289,7 +286,7 @@ public static class SpeechRoutes
             var input = await Body(request);
             return CreateSpeech(SpeechKind, input, input.Text("text"));
         });
-        api.MapGet(Auth + "/{id}", (string id, HttpRequest request) => Poll(SpeechKind, id, t => SpeechModel(request, t)));
+        api.MapGet(Auth + "/{id}", (string id, HttpRequest request) => TaskStore.Poll(SpeechKind, id, t => SpeechModel(request, t)));
         api.MapGet(Auth + "/equity", () => Reply(new
         {
             equity = new { limit = 100000, used = TaskStore.All(SpeechKind).Sum(t => t.Values["text"].Length), price = 1, limit_word_count = 5000 }
@@ -305,7 +302,7 @@ public static class SpeechRoutes
             input["characters"] = new JsonArray(characters.ToArray<JsonNode>());
             return CreateSpeech(MultipleKind, input, content);
         });
-        api.MapGet(Auth + "/multiple/{id}", (string id, HttpRequest request) => Poll(MultipleKind, id, t => MultipleModel(request, t)));
+        api.MapGet(Auth + "/multiple/{id}", (string id, HttpRequest request) => TaskStore.Poll(MultipleKind, id, t => MultipleModel(request, t)));
         api.MapPost(Auth + "/multiple/synthesis", async (HttpRequest request) =>
         {
             var input = await Body(request);
@@ -318,7 +315,7 @@ public static class SpeechRoutes
         api.MapGet(Auth + "/multiple/synthesis/{id}", (string id, HttpRequest request) =>
         {
             var synthesis = TaskStore.All(SynthesisKind).FirstOrDefault(s => s.Input.Text("task_id") == id);
-            return synthesis == null ? NotFound() : Poll(SynthesisKind, synthesis.TaskId, t => MultipleModel(request, t));
+            return synthesis == null ? NotFound() : TaskStore.Poll(SynthesisKind, synthesis.TaskId, t => MultipleModel(request, t));
         });
         api.MapGet(Auth + "/multiple", (HttpRequest request) =>
         {
@@ -326,13 +323,7 @@ public static class SpeechRoutes
             var tasks = TaskStore.All(MultipleKind).Where(t => string.IsNullOrEmpty(search) || Title(t).Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
             return Reply(History(request, tasks, request.Query("page", 1), request.Query("per_page", 20)));
         });
-        api.MapPost(Auth + "/multiple/batch/delete", async (HttpRequest request) =>
-        {
-            var tasks = ((await Body(request))["task_ids"] as JsonArray ?? new JsonArray()).Select(id => TaskStore.Find(MultipleKind, id?.ToString())).ToList();
-            if (tasks.Count == 0 || tasks.Contains(null)) return NotFound();
-            tasks.ForEach(t => TaskStore.Remove(t));
-            return Reply(null);
-        });
+        api.MapPost(Auth + "/multiple/batch/delete", (HttpRequest request) => TaskStore.BatchDelete(MultipleKind, request, null));
         api.MapPut(Auth + "/multiple/{id}", async (string id, HttpRequest request) =>
         {
             var task = TaskStore.Find(MultipleKind, id);

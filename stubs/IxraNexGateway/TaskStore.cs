@@ -124,4 +124,22 @@ public static class TaskStore
     public static GatewayTask Get(string taskId) => taskId != null && tasks.TryGetValue(taskId, out var task) ? task : null;
 
     public static bool Remove(GatewayTask task) => task != null && tasks.TryRemove(task.TaskId, out _);
+
+    /// <summary>A GET of a task: moves it on and answers its model, or 404 for an unknown id.</summary>
+    public static IResult Poll(string kind, string id, Func<GatewayTask, object> model)
+    {
+        var task = Find(kind, id);
+        if (task == null) return Gateway.NotFound();
+        task.Advance();
+        return Gateway.Reply(model(task));
+    }
+
+    /// <summary>Deletes the tasks named by the body's task_ids, or none and 404 if one is unknown.</summary>
+    public static async Task<IResult> BatchDelete(string kind, HttpRequest request, object data)
+    {
+        var found = ((await Gateway.Body(request))["task_ids"] as JsonArray ?? new JsonArray()).Select(id => Find(kind, id?.ToString())).ToList();
+        if (found.Count == 0 || found.Contains(null)) return Gateway.NotFound();
+        found.ForEach(t => Remove(t));
+        return Gateway.Reply(data);
+    }
 }

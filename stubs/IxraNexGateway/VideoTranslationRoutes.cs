@@ -106,22 +106,13 @@ public static class VideoTranslationRoutes
         return Reply(null);
     }
 
-    static IResult Poll(string kind, string id, Func<GatewayTask, object> model)
-    {
-        var task = TaskStore.Find(kind, id);
-        if (task == null) return NotFound();
-        task.Advance();
-        return Reply(model(task));
-    }
-
     public static void Map(RouteGroupBuilder api)
     {
-        api.MapGet("open/" + Translations + "/voice/languages", () => Reply(SpeechRoutes.Languages.Select(l => new { code = l.Key, title = l.Value }).ToList()));
-        api.MapGet("open/" + Translations + "/voice/categories", (string language) =>
-            Reply(new { categories = SpeechRoutes.Voices.Where(v => string.IsNullOrEmpty(language) || v.Language == language).Select(v => v.Category).Distinct().ToList() }));
+        api.MapGet("open/" + Translations + "/voice/languages", SpeechRoutes.LanguageList);
+        api.MapGet("open/" + Translations + "/voice/categories", SpeechRoutes.Categories);
         api.MapGet(Translations + "/voices", (HttpRequest request) => Reply(SpeechRoutes.VoiceList(request, "language")));
         api.MapPost(Translations + "/subtitles", async (HttpRequest request) => Reply(new { task_id = CreateTranslation(await Body(request)).TaskId }));
-        api.MapGet(Translations + "/subtitles/{id}", (string id) => Poll(Kind, id, Record));
+        api.MapGet(Translations + "/subtitles/{id}", (string id) => TaskStore.Poll(Kind, id, Record));
         api.MapGet(Translations + "/{id}", (string id) => TaskStore.Find(Kind, id) is { } task ? Reply(Record(task)) : NotFound());
         api.MapGet(Translations, (HttpRequest request) =>
         {
@@ -157,14 +148,14 @@ public static class VideoTranslationRoutes
             export.Values["text"] = TranslatedText(record);
             return Reply(new { task_id = export.TaskId });
         });
-        api.MapGet(Translations + "/export/{id}", (string id, HttpRequest request) => Poll(ExportKind, id, t => Result(t, SpeechRoutes.FileUrl(request, t), ExportStep)));
+        api.MapGet(Translations + "/export/{id}", (string id, HttpRequest request) => TaskStore.Poll(ExportKind, id, t => Result(t, SpeechRoutes.FileUrl(request, t), ExportStep)));
         api.MapPost(Translations + "/subtitles/translate", async (HttpRequest request) =>
         {
             var input = await Body(request);
             if (TaskStore.Find(Kind, input.Text("task_id")) == null) return NotFound();
             return Reply(new { task_id = TaskStore.Create(SubtitleKind, input, input.Text("subtitle") == "" ? "subtitle is empty" : null).TaskId });
         });
-        api.MapGet(Translations + "/subtitles/translate/{id}", (string id) => Poll(SubtitleKind, id, t =>
+        api.MapGet(Translations + "/subtitles/translate/{id}", (string id) => TaskStore.Poll(SubtitleKind, id, t =>
             Result(t, $"[{Target(TaskStore.Find(Kind, t.Input.Text("task_id")))}] {t.Input.Text("subtitle")}", TranslationStep)));
         api.MapGet(Translations + "/task_id/progress", (string task_ids) =>
         {
@@ -177,13 +168,7 @@ public static class VideoTranslationRoutes
             return record == null ? NotFound() : Reply(new { task_id = CreateTranslation((JsonObject)record.Input.DeepClone()).TaskId });
         });
         api.MapDelete(Translations + "/{id}", (string id) => TaskStore.Remove(TaskStore.Find(Kind, id)) ? Reply(null) : NotFound());
-        api.MapPost(Translations + "/batch/delete", async (HttpRequest request) =>
-        {
-            var tasks = ((await Body(request))["task_ids"] as JsonArray ?? new JsonArray()).Select(id => TaskStore.Find(Kind, id?.ToString())).ToList();
-            if (tasks.Count == 0 || tasks.Contains(null)) return NotFound();
-            tasks.ForEach(t => TaskStore.Remove(t));
-            return Reply(null);
-        });
+        api.MapPost(Translations + "/batch/delete", (HttpRequest request) => TaskStore.BatchDelete(Kind, request, null));
         api.MapPut(Translations + "/voices/{id}/settings", (string id, HttpRequest request) => Update(id, request, (task, body) =>
         {
             foreach (var (key, value) in body) task.Change(key, value);

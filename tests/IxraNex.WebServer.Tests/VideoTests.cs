@@ -93,15 +93,15 @@ public class VideoTests
         var single = VideoTranslateServer.TranslateSingleSubtitle(id, "See you soon.", Token);
         await Task.WhenAll(partial, full, refreshed, retried, single);
 
-        Assert.All(new[] { partial.Result, full.Result, refreshed.Result }, export =>
+        Assert.All(new[] { await partial, await full, await refreshed }, export =>
         {
             Assert.Equal(1, export.state);
             Assert.EndsWith($"/files/{export.task_id}.wav", export.result);
         });
         Assert.Equal(3, await VideoTranslateServer.GetRecordAssociationResult(id, Token));
         Assert.NotEqual(id, retryId);
-        Assert.Equal(record.translation_subtitles.Select(s => s.text), retried.Result.translation_subtitles.Select(s => s.text));
-        Assert.Equal("[fr] See you soon.", single.Result.result);
+        Assert.Equal(record.translation_subtitles.Select(s => s.text), (await retried).translation_subtitles.Select(s => s.text));
+        Assert.Equal("[fr] See you soon.", (await single).result);
     }
 
     [Fact]
