@@ -146,6 +146,27 @@ public class AudioToTextTests
     }
 
     [Fact]
+    public void A_later_InitArea_moves_the_endpoints_to_the_new_domain()
+    {
+        var domain = GoConfig.cnDomain;
+        var before = GoConfig.AudioRecognitionUrl;
+        try
+        {
+            GoConfig.cnDomain = "http://127.0.0.2:1/app/ixranex/v2/{0}";
+            AIAudioToTextProcess.InitArea(true);
+
+            Assert.Equal("http://127.0.0.2:1/app/ixranex/v2/ai/audio/recognition/automatic/documents", GoConfig.AudioRecognitionUrl);
+            Assert.StartsWith("http://127.0.0.2:1/", GoConfig.ChatVideoUrl);
+        }
+        finally
+        {
+            GoConfig.cnDomain = domain;
+            AIAudioToTextProcess.InitArea(true);
+        }
+        Assert.Equal(before, GoConfig.AudioRecognitionUrl);
+    }
+
+    [Fact]
     public async Task Failures_are_reported_as_web_server_exceptions()
     {
         var noToken = await Assert.ThrowsAsync<WebServerException>(() => new AIAudioToTextProcess("transcribe", "t", "").AiAudioToText("file-1", 1));
