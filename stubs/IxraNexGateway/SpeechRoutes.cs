@@ -106,10 +106,15 @@ public static class SpeechRoutes
 
     public static int Milliseconds(string text) => Math.Max(500, text.Length * 50);
 
+    static int Seconds(string text) => (int)Math.Ceiling(Milliseconds(text) / 1000.0);
+
+    /// <summary>Size in bytes of the WAV that Wave makes: a 44-byte header and 8 samples a millisecond.</summary>
+    static int WaveSize(string text) => 44 + Milliseconds(text) * 8;
+
     /// <summary>A silent 8 kHz, 8-bit mono WAV as long as the text would take to speak.</summary>
     static byte[] Wave(string text)
     {
-        var samples = Milliseconds(text) * 8;
+        var samples = WaveSize(text) - 44;
         using var stream = new MemoryStream();
         using var writer = new BinaryWriter(stream, Encoding.ASCII);
         writer.Write(Encoding.ASCII.GetBytes("RIFF"));
@@ -153,8 +158,8 @@ public static class SpeechRoutes
         title = t.Input.Text("title"),
         file = t.Done ? FileUrl(request, t) : "",
         file_extension = "wav",
-        file_size = t.Done ? Wave(t.Values["text"]).Length : 0,
-        duration = (int)Math.Ceiling(Milliseconds(t.Values["text"]) / 1000.0),
+        file_size = t.Done ? WaveSize(t.Values["text"]) : 0,
+        duration = Seconds(t.Values["text"]),
         state = t.State,
         progress = t.Progress,
         created_at = t.CreatedAt,
@@ -192,6 +197,9 @@ public static class SpeechRoutes
         return (contents, characters);
     }
 
+    /// <summary>The entry after the caller's last_index, wrapping round to the first.</summary>
+    static int NextIndex(HttpRequest request, int count) => (request.Query("last_index", -1) + 1) % count;
+
     static string Title(GatewayTask t) => t.Value("title", () => t.Input.Text("content").Split('\n')[0].Trim());
 
     static object MultipleModel(HttpRequest request, GatewayTask t)
@@ -201,7 +209,7 @@ public static class SpeechRoutes
         {
             task_id = t.Kind == SynthesisKind ? input.Text("task_id") : t.TaskId,
             file = t.Done && t.Kind == SynthesisKind ? FileUrl(request, t) : "",
-            duration = (int)Math.Ceiling(Milliseconds(t.Values["text"]) / 1000.0),
+            duration = Seconds(t.Values["text"]),
             state = t.State,
             progress = t.Progress,
             created_at = t.CreatedAt,
@@ -226,7 +234,7 @@ public static class SpeechRoutes
             state = t.State,
             progress = t.Progress,
             url = synthesis?.Done == true ? FileUrl(request, synthesis) : "",
-            duration = (int)Math.Ceiling(Milliseconds(text) / 1000.0),
+            duration = Seconds(text),
             word_count = text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length,
             created_at = t.CreatedAt,
             updated_at = t.UpdatedAt
@@ -249,12 +257,12 @@ public static class SpeechRoutes
         api.MapPost(Auth + "/voice/favorites", async (HttpRequest request) => PostFavourite(await Body(request)));
         api.MapGet(Open + "/story/keyword", (HttpRequest request) =>
         {
-            var index = (request.Query("last_index", -1) + 1) % Keywords.Length;
+            var index = NextIndex(request, Keywords.Length);
             return Reply(new { index, keyword = Keywords[index] });
         });
         api.MapGet(Open + "/story/random", (HttpRequest request) =>
         {
-            var index = (request.Query("last_index", -1) + 1) % Stories.Length;
+            var index = NextIndex(request, Stories.Length);
             return Reply(new { index, story = Stories[index] });
         });
         api.MapPost(Open + "/language-detection", async (HttpRequest request) => Reply(new { language = Detect((await Body(request)).Text("content")) }));
@@ -296,8 +304,9 @@ public static class SpeechRoutes
         {
             var input = await Body(request);
             var content = input.Text("content");
-            var (contents, characters) = Split(content, Detect(content));
-            input["language"] = Detect(content);
+            var language = Detect(content);
+            var (contents, characters) = Split(content, language);
+            input["language"] = language;
             input["contents"] = new JsonArray(contents.ToArray<JsonNode>());
             input["characters"] = new JsonArray(characters.ToArray<JsonNode>());
             return CreateSpeech(MultipleKind, input, content);

@@ -74,9 +74,9 @@ public static class VideoTranslationRoutes
         ["cover_url"] = ""
     });
 
-    static object ListItem(GatewayTask t)
+    static object ListItem((GatewayTask t, JsonObject record) entry)
     {
-        var record = Record(t);
+        var (t, record) = entry;
         return new
         {
             version = 1, speaker_identification = record.Number("speaker_identification"), type = 1, task_id = t.TaskId,
@@ -117,8 +117,9 @@ public static class VideoTranslationRoutes
         api.MapGet(Translations, (HttpRequest request) =>
         {
             string keyWords = request.Query["key_words"];
-            var tasks = TaskStore.All(Kind).Where(t => string.IsNullOrEmpty(keyWords) || Record(t).Text("title").Contains(keyWords, StringComparison.OrdinalIgnoreCase)).ToList();
-            return Reply(new { total_count = tasks.Count, items = Page(tasks, request.Query("page", 1), request.Query("per_page", 20)).Select(ListItem).ToList() });
+            var records = TaskStore.All(Kind).Select(t => (t, record: Record(t)))
+                .Where(r => string.IsNullOrEmpty(keyWords) || r.record.Text("title").Contains(keyWords, StringComparison.OrdinalIgnoreCase)).ToList();
+            return Reply(new { total_count = records.Count, items = Page(records, request.Query("page", 1), request.Query("per_page", 20)).Select(ListItem).ToList() });
         });
         api.MapGet(Translations + "/{id}/refs", (string id) =>
             TaskStore.Find(Kind, id) is { } task ? Reply(new { total_count = TaskStore.All(ExportKind).Count(e => e.Input.Text("task_id") == task.TaskId) }) : NotFound());
