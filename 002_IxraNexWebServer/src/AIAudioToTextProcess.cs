@@ -495,7 +495,7 @@ namespace IxraNex.WebServer
                 {
                     throw rst.Exception;
                 }
-                throw new WebServerException(function, "data.status is not 200", Url, HttpHelper.PostMethod, rst.Code, rst.JsonStr, rst.Exception)
+                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.PostMethod, rst.Code, rst.JsonStr, rst.Exception)
                 {
                     Body = rst.RequestBody,
                     ErrorCode = rst.Code.ToString()

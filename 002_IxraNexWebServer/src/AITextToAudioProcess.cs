@@ -556,9 +556,7 @@ public class AITextToAudioProcess
                 UpdateProgress(Convert.ToInt32(speechResultData.data.progress / 100.0 * 50) + 50);
                 Console.WriteLine($"当前状态：{speechResultData.data.state}，进度：{speechResultData.data.progress}%");
             }
-            // When data is null, the null-conditional stops at data and the property access on it
-            // throws, so the null check below is only reached when data is present.
-            if (speechResultData?.data.state != 1)
+            if (speechResultData?.data?.state != 1)
             {
                 await Task.Delay(500);
             }

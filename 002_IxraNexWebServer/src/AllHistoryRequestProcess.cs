@@ -114,7 +114,8 @@ namespace IxraNex.WebServer
                 // to the batch delete path under the recognition URL.
                 Records<List<string>, int> body = new Records<List<string>, int>(taskIds, type);
 
-                HttpResult result = await HttpHelper.HttpPost(this.Url+ "/batch/delete", body, apiToken);
+                string url = this.Url + "/batch/delete";
+                HttpResult result = await HttpHelper.HttpPost(url, body, apiToken);
 
                 // An HTTP 200 with an empty body counts as a failure and falls through to the
                 // exception at the bottom.
@@ -127,7 +128,7 @@ namespace IxraNex.WebServer
                     }
                             // ErrorCode holds the body's status here, but the HTTP code in the
                             // failure below, so callers can tell the two cases apart.
-                            throw new WebServerException(function, $"data.status is not 200", Url, HttpHelper.PostMethod, result.Code, result.JsonStr
+                            throw new WebServerException(function, $"data.status is not 200", url, HttpHelper.PostMethod, result.Code, result.JsonStr
                         , result.Exception)
                     {
                         Body = result.RequestBody,
@@ -140,7 +141,7 @@ namespace IxraNex.WebServer
                 throw result.Exception; // 抛出原始异常
                 }
 
-                throw new WebServerException(function, $"data.status is not 200", Url, HttpHelper.PostMethod, result.Code, result.JsonStr
+                throw new WebServerException(function, $"data.status is not 200", url, HttpHelper.PostMethod, result.Code, result.JsonStr
                     , result.Exception)
                 {
                     Body = result.RequestBody,

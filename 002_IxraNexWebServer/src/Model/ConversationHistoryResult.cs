@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using System.Collections.Generic;
 
 namespace IxraNex.WebServer.Model
@@ -32,10 +33,7 @@ namespace IxraNex.WebServer.Model
 	public class ItemDataAnswer
     {
 		public string text { get; set; }
-		/// <summary>
-		/// With default Newtonsoft settings this binds only a JSON key matching ItemSources
-		/// ignoring case.
-		/// </summary>
+		[JsonProperty("sources")]
 		public ItemDataSource[] ItemSources { get; set; }
 	}
 

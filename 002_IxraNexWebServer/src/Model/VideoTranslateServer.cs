@@ -212,7 +212,7 @@ namespace IxraNex.WebServer.Model
                 throw result.Exception;
             }
 
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
+            throw new WebServerException(function, "data.status is not 200", VideoTranslateSubtitleUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
                 ErrorCode = result.Code.ToString()
@@ -448,7 +448,7 @@ namespace IxraNex.WebServer.Model
             {
                 throw result.Exception;
             }
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
+            throw new WebServerException(function, "data.status is not 200", UpdataTanslateExportUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
                 ErrorCode = result.Code.ToString()
@@ -657,7 +657,7 @@ namespace IxraNex.WebServer.Model
                     return deserializeObject.data.task_id;
                 }
 
-                throw new WebServerException(function, "data.status is not 200", VideoTranslateAudioUrl, HttpHelper.PostMethod,
+                throw new WebServerException(function, "data.status is not 200", VideoTranslateSubtitleUrl + "/translate", HttpHelper.PostMethod,
                     result.Code, result.JsonStr, result.Exception)
                 {
                     Body = result.RequestBody,
@@ -670,7 +670,7 @@ namespace IxraNex.WebServer.Model
                 throw result.Exception;
             }
 
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl, HttpHelper.PostMethod,
+            throw new WebServerException(function, "data.status is not 200", VideoTranslateSubtitleUrl + "/translate", HttpHelper.PostMethod,
                     result.Code, result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
@@ -840,7 +840,7 @@ namespace IxraNex.WebServer.Model
                     return true;
                 }
 
-                throw new WebServerException(function, "data.status is not 200", VideoTranslateAudioUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
+                throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl + "/batch/delete", HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
                 {
                     Body = result.RequestBody,
                     ErrorCode = deserializeObject.status.ToString()
@@ -851,7 +851,7 @@ namespace IxraNex.WebServer.Model
             {
                 throw result.Exception;
             }
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
+            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl + "/batch/delete", HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
                 ErrorCode = result.Code.ToString()
@@ -889,7 +889,7 @@ namespace IxraNex.WebServer.Model
                     return deserializeObject.data.task_id;
                 }
 
-                throw new WebServerException(function, "data.status is not 200", VideoTranslateAudioUrl, HttpHelper.PostMethod, result.Code,
+                throw new WebServerException(function, "data.status is not 200", UpdataTanslateExportUrl, HttpHelper.PostMethod, result.Code,
                     result.JsonStr, result.Exception)
                 {
                     Body = result.RequestBody,
@@ -902,7 +902,7 @@ namespace IxraNex.WebServer.Model
                 throw result.Exception;
             }
 
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl, HttpHelper.PostMethod, result.Code,
+            throw new WebServerException(function, "data.status is not 200", UpdataTanslateExportUrl, HttpHelper.PostMethod, result.Code,
                     result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
@@ -1048,7 +1048,7 @@ namespace IxraNex.WebServer.Model
                     return deserializeObject.data.task_id;
                 }
 
-                throw new WebServerException(function, "data.status is not 200", VideoTranslateAudioUrl, HttpHelper.PostMethod, result.Code,
+                throw new WebServerException(function, "data.status is not 200", VideoTranslateRetryUrl, HttpHelper.PostMethod, result.Code,
                     result.JsonStr, result.Exception)
                 {
                     Body = result.RequestBody,
@@ -1061,7 +1061,7 @@ namespace IxraNex.WebServer.Model
                 throw result.Exception;
             }
 
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl, HttpHelper.PostMethod, result.Code,
+            throw new WebServerException(function, "data.status is not 200", VideoTranslateRetryUrl, HttpHelper.PostMethod, result.Code,
                    result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
@@ -1165,7 +1165,7 @@ namespace IxraNex.WebServer.Model
                     return true;
                 }
 
-                throw new WebServerException(function, "data.status is not 200", VideoTranslateAudioUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
+                throw new WebServerException(function, "data.status is not 200", VideoVoicefavoritesUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
                 {
                     Body = result.RequestBody,
                     ErrorCode = deserializeObject.status.ToString()
@@ -1177,7 +1177,7 @@ namespace IxraNex.WebServer.Model
                 throw result.Exception;
             }
 
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
+            throw new WebServerException(function, "data.status is not 200", VideoVoicefavoritesUrl, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
                 ErrorCode = result.Code.ToString()
