@@ -89,12 +89,12 @@ public static class AudioRoutes
         };
     }
 
-    static object Answer(GatewayTask t, string prompt, string text) => new
+    static object Answer(GatewayTask t, ChatMessage message) => new
     {
-        answer = new { sources = Array.Empty<object>(), text },
-        text,
+        answer = message.AnswerModel,
+        text = message.Answer,
         conversation_id = t.TaskId,
-        prompt,
+        prompt = message.Prompt,
         state = 1,
         task_id = t.TaskId
     };
@@ -140,7 +140,7 @@ public static class AudioRoutes
             var task = TaskStore.Find(Kind, (await Body(request)).Text("task_id"));
             if (task == null) return NotFound();
             var text = $"The key points of {Title(task)}: {Content(task)}";
-            return Stream(text, Answer(task, "", text));
+            return Stream(text, Answer(task, new ChatMessage { Prompt = "", Source = Content(task), Answer = text }));
         });
         api.MapPost(Documents + "/{id}/translations", async (string id, HttpRequest request) =>
         {
@@ -190,9 +190,9 @@ public static class AudioRoutes
             var task = TaskStore.Find(Kind, id);
             if (task == null) return NotFound();
             var prompt = (await Body(request)).Text("prompt");
-            var message = new ChatMessage { Prompt = prompt, Answer = $"On \"{prompt}\": {Content(task)}" };
+            var message = new ChatMessage { Prompt = prompt, Source = Content(task), Answer = $"On \"{prompt}\": {Content(task)}" };
             lock (task.Messages) task.Messages.Add(message);
-            return Stream(message.Answer, Answer(task, prompt, message.Answer));
+            return Stream(message.Answer, Answer(task, message));
         });
         api.MapGet(Documents + "/{id}/chats", (string id, HttpRequest request) =>
         {

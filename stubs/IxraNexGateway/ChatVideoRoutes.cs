@@ -96,7 +96,7 @@ public static class ChatVideoRoutes
             {
                 task = TaskStore.Find(Kind, input.Text("conversation_id"));
                 if (task == null) return NotFound();
-                message = new ChatMessage { Prompt = input.Text("prompt") };
+                message = new ChatMessage { Prompt = input.Text("prompt"), Source = Text(task) };
                 message.Answer = Answer(task, message.Prompt);
                 lock (task.Messages) task.Messages.Add(message);
             }

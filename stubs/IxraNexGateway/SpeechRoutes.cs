@@ -139,9 +139,13 @@ public static class SpeechRoutes
     static List<string> ProhibitedIn(string text) =>
         Prohibited.Where(w => Regex.IsMatch(text, $@"\b{w}\b", RegexOptions.IgnoreCase)).ToList();
 
-    /// <summary>Creates a speech task, or refuses text with prohibited words by an empty task id.</summary>
+    /// <summary>
+    /// Creates a speech task, or refuses text with prohibited words by an empty task id. Blank text
+    /// for one voice is refused outright; for the other kinds it makes a task that fails.
+    /// </summary>
     static IResult CreateSpeech(string kind, JsonObject input, string text)
     {
+        if (kind == SpeechKind && text.Trim() == "") return Reply(null, 400, "Text is empty");
         var words = ProhibitedIn(text);
         if (words.Count > 0)
         {

@@ -84,14 +84,18 @@ public class ChatMessage
     public string MessageId { get; } = Guid.NewGuid().ToString("N");
     public string Prompt { get; set; }
     public string Answer { get; set; }
+    /// <summary>The part of the transcript that the answer was built from.</summary>
+    public string Source { get; set; }
     public long CreatedAt { get; } = Gateway.Now();
+
+    public object AnswerModel => new { text = Answer, sources = new[] { new { page = 1, text = Source } } };
 
     public object ToModel(string taskId) => new
     {
         message_id = MessageId,
         task_id = taskId,
         prompt = Prompt,
-        answer = new { text = Answer, sources = Array.Empty<object>() },
+        answer = AnswerModel,
         state = 1,
         error = "",
         created_at = CreatedAt

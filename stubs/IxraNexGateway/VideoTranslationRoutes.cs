@@ -153,11 +153,14 @@ public static class VideoTranslationRoutes
         api.MapPost(Translations + "/subtitles/translate", async (HttpRequest request) =>
         {
             var input = await Body(request);
-            if (TaskStore.Find(Kind, input.Text("task_id")) == null) return NotFound();
-            return Reply(new { task_id = TaskStore.Create(SubtitleKind, input, input.Text("subtitle") == "" ? "subtitle is empty" : null).TaskId });
+            var record = TaskStore.Find(Kind, input.Text("task_id"));
+            if (record == null) return NotFound();
+            var task = TaskStore.Create(SubtitleKind, input, input.Text("subtitle") == "" ? "subtitle is empty" : null);
+            task.Values["language"] = Target(record);
+            return Reply(new { task_id = task.TaskId });
         });
         api.MapGet(Translations + "/subtitles/translate/{id}", (string id) => TaskStore.Poll(SubtitleKind, id, t =>
-            Result(t, $"[{Target(TaskStore.Find(Kind, t.Input.Text("task_id")))}] {t.Input.Text("subtitle")}", TranslationStep)));
+            Result(t, $"[{t.Values["language"]}] {t.Input.Text("subtitle")}", TranslationStep)));
         api.MapGet(Translations + "/task_id/progress", (string task_ids) =>
         {
             var tasks = task_ids.Split(',').Select(id => TaskStore.Find(Kind, id)).Where(t => t != null).ToList();

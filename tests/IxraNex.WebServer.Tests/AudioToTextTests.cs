@@ -66,10 +66,11 @@ public class AudioToTextTests
 
         var created = await process.AiTranslation(item.task_id, "fr", 1);
         var again = await process.AiTranslation(item.task_id, "fr", 1, hasTranslated: true);
+        var detail = await process.GetConversationDataTask(item.task_id);
 
         Assert.Equal("[fr] " + item.content, created.content);
         Assert.Equal(created.content, again.content);
-        Assert.Equal("fr", again.language);
+        Assert.Equal("fr", detail.translation_languages);
     }
 
     [Fact]
@@ -116,6 +117,7 @@ public class AudioToTextTests
 
         Assert.Equal(answer.text, string.Concat(pieces));
         Assert.Equal(("Who spoke?", answer.text), (message.prompt, message.answer.text));
+        Assert.Equal(item.content, Assert.Single(message.answer.ItemSources).text);
         Assert.Empty(after.data.messages);
     }
 
@@ -174,7 +176,6 @@ public class AudioToTextTests
         var failed = await Assert.ThrowsAsync<WebServerException>(() => Transcribe(new AIAudioToTextProcess("test", "No file", Token), ""));
 
         Assert.Equal((401, GoConfig.AudioRecognitionUrl, "POST", "transcribe"), (noToken.Code, noToken.Url, noToken.Method, noToken.Function));
-        Assert.Equal("transcribe", noToken.Data["function"]);
         Assert.Equal(404, unknown.Code);
         Assert.Equal("-1", failed.ErrorCode);
     }

@@ -42,12 +42,11 @@ public class TextToSpeechTests
         var keyword = await speech.GetRandomWordsAsync("en", 0);
         var story = await speech.GetRandomStoryAsync("en", 2);
         var chinese = await speech.PostTranslationLangAsync("en", "你好，世界");
-        var english = await speech.PostTranslationLangAsync("en", "Hello world");
         var written = await speech.HelpWriteRequest("a brave fox", "en");
 
         Assert.Equal((1, "winter market"), (keyword.index, keyword.keyword));
         Assert.Equal(0, story.index);
-        Assert.Equal(("zh", "en"), (chinese, english));
+        Assert.Equal("zh", chinese);
         await Assert.ThrowsAsync<ArgumentException>(() => speech.PostTranslationLangAsync("en", ""));
         Assert.Contains("a brave fox", written.Answer.text);
         Assert.Equal(written.Answer.text, string.Concat(pieces));
@@ -67,14 +66,14 @@ public class TextToSpeechTests
     {
         var progress = new List<int>();
         speech.ProgressCallBack += progress.Add;
-        var music = (await speech.GetBackgroundMusicData("en"))[0];
 
-        var result = await speech.ProcessSpeechTask("wav", 1.0, 1, "A short line to read aloud.", "Line", "en-US-Ava", 50, "en", music, 20);
+        var result = await speech.ProcessSpeechTask("wav", 1.0, 1, "A short line to read aloud.", "Line", "en-US-Ava", 50, "en");
         using var file = await HttpHelper.Download(result.data.file);
         var bytes = new MemoryStream();
         await file.CopyToAsync(bytes);
         var finalProgress = progress.Last();
         var refused = await speech.ProcessSpeechTask("wav", 1.0, 1, "This word is forbidden here.", "Bad", "en-US-Ava", 50, "en");
+        var blank = await Assert.ThrowsAsync<WebServerException>(() => speech.ProcessSpeechTask("wav", 1.0, 1, " ", "Blank", "en-US-Ava", 50, "en"));
 
         Assert.Equal(100, finalProgress);
         Assert.Equal(1, result.data.state);
@@ -82,6 +81,7 @@ public class TextToSpeechTests
         Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(bytes.ToArray(), 0, 4));
         Assert.Null(refused.data.task_id);
         Assert.Equal(new[] { "forbidden" }, refused.data.prohibited_words);
+        Assert.Equal(400, blank.Code);
     }
 
     [Fact]

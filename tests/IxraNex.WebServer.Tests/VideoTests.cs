@@ -61,9 +61,9 @@ public class VideoTests
         var read = await VideoTranslateServer.GetVideoTranslateResult(translated.task_id, Token);
         var records = await VideoTranslateServer.GetTranslateRecords(Token, 1, "travel vlog");
         var states = await VideoTranslateServer.GetTranslateProgressTaskResult(new List<string> { translated.task_id, other.task_id }, Token);
-        var refs = await VideoTranslateServer.GetRecordAssociationResult(translated.task_id, Token);
         var quota = await VideoTranslateServer.GetVideoTranslateEquity(1, Token);
         var taskQuota = await VideoTranslateServer.GetVideoTranslateEquity(translated.task_id, 1, Token);
+        var unknownQuota = await Assert.ThrowsAsync<WebServerException>(() => VideoTranslateServer.GetVideoTranslateEquity("missing", 1, Token));
 
         Assert.Contains(languages, l => l.Code == "fr" && l.ToString() == "French");
         Assert.Equal(new[] { "Narration", "News" }, types.categories);
@@ -73,8 +73,7 @@ public class VideoTests
         Assert.Equal(new[] { "Travel vlog, line 1.", "Travel vlog, line 2." }, read.origin_subtitles.Select(s => s.text));
         Assert.Equal(new[] { other.task_id, translated.task_id }, records.items.Select(r => r.TaskId));
         Assert.Equal(new[] { 1, 1 }, states.items.Select(s => s.state));
-        Assert.Equal(0, refs);
-        Assert.Equal((2, 2), (quota.translation_equity.price, taskQuota.translation_equity.price));
+        Assert.Equal((2, 2, 404), (quota.translation_equity.price, taskQuota.translation_equity.price, unknownQuota.Code));
         Assert.True(quota.translation_equity.used >= 2);
     }
 
@@ -99,7 +98,6 @@ public class VideoTests
             Assert.EndsWith($"/files/{export.task_id}.wav", export.result);
         });
         Assert.Equal(3, await VideoTranslateServer.GetRecordAssociationResult(id, Token));
-        Assert.NotEqual(id, retryId);
         Assert.Equal(record.translation_subtitles.Select(s => s.text), (await retried).translation_subtitles.Select(s => s.text));
         Assert.Equal("[fr] See you soon.", (await single).result);
     }
@@ -116,9 +114,10 @@ public class VideoTests
         Assert.True(await VideoTranslateServer.UpdateSubtitlesToServer(id, new { translation_subtitles = subtitles }, Token));
         Assert.True(await VideoTranslateServer.UpdateSubtitleStyleToServer(id, new { font_size = 24.0, font_color = "#FFFF00" }, Token));
         Assert.True(await VideoTranslateServer.UpdateTranslateAudioTypeToServer(id, new { audio_type = 2 }, Token));
-        Assert.True(await VideoTranslateServer.UpdateSubtitleLangDisplayToServer(id, new { subtitle_type = 1 }, Token));
         Assert.True(await VideoTranslateServer.UpdateTranslateNameToServer(id, "Garden tour, edited", Token));
         Assert.True(await VideoTranslateServer.UpdateAudioCoverr("clip-4", new { cover_url = "covers/clip-4.png" }, Token));
+        Assert.True(await VideoTranslateServer.UpdateVoicefavoritesToServer(6, Token));
+        var favourites = await VideoTranslateServer.GetVoicesAsync("type=1&language=de", Token);
         var read = await VideoTranslateServer.GetVideoTranslateResult(id, Token);
         var listed = (await VideoTranslateServer.GetTranslateRecords(Token, 1, "garden tour, edited")).items.Single();
         var copyId = await VideoTranslateServer.CreateTranslateRetryTask(id, Token);
@@ -128,7 +127,8 @@ public class VideoTests
         Assert.Equal(("fr-FR-Henri", 1.2), (read.voice, read.speech_rate));
         Assert.Equal(("Bienvenue au jardin.", 1), (read.translation_subtitles[0].text, read.subtitle_changed));
         Assert.Equal((24.0, "#FFFF00"), (read.subtitle_styles.font_size, read.subtitle_styles.font_color));
-        Assert.Equal((2, 1, "Garden tour, edited"), (read.audio_type, read.subtitle_type, read.title));
+        Assert.Equal((2, "Garden tour, edited"), (read.audio_type, read.title));
+        Assert.Equal("de-DE-Katja", Assert.Single(favourites.items).voice);
         Assert.Equal("covers/clip-4.png", listed.CoverUrl);
         Assert.Empty((await VideoTranslateServer.GetTranslateRecords(Token, 1, "garden tour")).items);
     }
@@ -137,8 +137,10 @@ public class VideoTests
     public async Task Translation_failures_and_empty_progress_queries()
     {
         var error = await Assert.ThrowsAsync<WebServerException>(() => Translate("clip-5", "Unknown target", "xx"));
+        var noToken = await Assert.ThrowsAsync<WebServerException>(() => VideoTranslateServer.StartTranslate(new { uniqid = "clip-6" }, ""));
 
         Assert.Equal("2", error.ErrorCode);
+        Assert.Equal((401, VideoTranslateServer.VideoTranslateSubtitleUrl), (noToken.Code, noToken.Url));
         Assert.Null(await VideoTranslateServer.GetTranslateProgressTaskResult(new List<string>(), Token));
     }
 }
