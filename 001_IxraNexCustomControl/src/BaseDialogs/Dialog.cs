@@ -103,7 +103,7 @@ namespace IxraNex.CustomControl.BaseDialogs
         {
             // Assumes every child of contentPanel is a Grid with at least one child; the cast
             // throws on any other element.
-            foreach (Grid gr in contentPanel.Children)
+            foreach (Grid gr in contentPanel.Children.Cast<Grid>().ToList())
             {
                 Dialog dialog = gr.Children[0] as Dialog;
                 if (dialog != null)

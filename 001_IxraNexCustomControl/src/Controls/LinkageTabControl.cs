@@ -42,10 +42,6 @@ namespace IxraNex.CustomControl.Controls
 		public static readonly DependencyProperty ItemSourceProperty =
 								DependencyProperty.Register("ItemSource", typeof(System.Collections.IEnumerable), typeof(LinkageTabControl), new PropertyMetadata(null));
 
-		/// <summary>
-		/// The default list is created once, at registration. Every control that never assigns
-		/// Menus therefore reads and fills that same list object.
-		/// </summary>
 		public static readonly DependencyProperty MenusProperty =
 								DependencyProperty.Register("Menus", typeof(List<TreeViewItem>), typeof(LinkageTabControl), new PropertyMetadata(new List<TreeViewItem>()));
 
@@ -85,6 +81,11 @@ namespace IxraNex.CustomControl.Controls
 		/// not reselect entries while the animation moves the view.
 		/// </summary>
 		private bool isInScrolling;
+
+		public LinkageTabControl()
+		{
+			Menus = new List<TreeViewItem>();
+		}
 
 		public double MenuWidth
 		{
@@ -185,7 +186,6 @@ namespace IxraNex.CustomControl.Controls
 			// handlers a second time.
 			scrollViewer.ScrollChanged -= ScrollViewer_ScrollChanged;
 			doubleAnimation.Completed -= DoubleAnimation_Completed;
-			scrollViewer.SizeChanged -= ScrollViewer_SizeChanged;
 		}
 
 		private void ItemsControl_Loaded(object sender, RoutedEventArgs e)

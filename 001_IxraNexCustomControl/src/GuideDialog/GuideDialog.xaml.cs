@@ -38,7 +38,10 @@ namespace IxraNex.CustomControl.GuideDialog
         {
             Application.Current.Dispatcher.Invoke((Action)delegate {
                 GuideDialog dialog = new GuideDialog(guides);
-                ModalInvoke(dialog, () => callback?.Invoke(), true);
+                if (ModalInvoke(dialog, null, true))
+                {
+                    callback?.Invoke();
+                }
             });
         }
 
@@ -126,7 +129,7 @@ namespace IxraNex.CustomControl.GuideDialog
             await Task.Delay(50);
             switch (guideModel.ArrowDirection) {
                 case StepTip.Direction.Top:
-                    Canvas.SetLeft(stepTip, point.X - (stepTip.ActualWidth - guideModel.UserControl.ActualWidth) * 1.5);
+                    Canvas.SetLeft(stepTip, point.X + (guideModel.UserControl.ActualWidth - stepTip.ActualWidth) / 2);
                     Canvas.SetTop(stepTip, point.Y + guideModel.UserControl.ActualHeight * 1.5);
 
                     break;
@@ -149,9 +152,9 @@ namespace IxraNex.CustomControl.GuideDialog
         }
 
         /// <summary>
-        /// Called by the Next button and by clicks on the dimmed area. On the last step it ends the
-        /// dialog, then runs that step's Command; otherwise it shows the next step and runs the
-        /// next step's Command.
+        /// Called by the Next button and by clicks on the highlighted control. On the last step it
+        /// ends the dialog, then runs that step's Command; otherwise it shows the next step and runs
+        /// the next step's Command.
         /// </summary>
         private void StepTip_OnNext()
         {
