@@ -36,8 +36,8 @@ namespace IxraNex.WebServer
             get
             {
                 // The URL is built on first read from whatever domain is current at that moment,
-                // and kept until the next ChangedDomain. The lazy caching is not thread-synchronized, but concurrent first reads build
-                // the same value.
+                // and kept until the next ChangedDomain. The lazy caching is not thread-synchronized,
+                // but concurrent first reads build the same value.
                 if (string.IsNullOrEmpty(authenticationsUrl))
                 {
                     authenticationsUrl = string.Format(IxraNexDomain, "authorizations/oss");

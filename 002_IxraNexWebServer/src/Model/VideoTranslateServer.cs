@@ -648,7 +648,8 @@ namespace IxraNex.WebServer.Model
             };
             // Single-line translation tasks are created and polled under the "/translate" sub-path
             // of the subtitles endpoint.
-            HttpResult result = await HttpHelper.HttpPost(VideoTranslateSubtitleUrl + "/translate", param, apiToken);
+            string url = VideoTranslateSubtitleUrl + "/translate";
+            HttpResult result = await HttpHelper.HttpPost(url, param, apiToken);
             if (result.Code == (int)HttpStatusCode.OK && !string.IsNullOrEmpty(result.JsonStr))
             {
                 CreateTaskModel deserializeObject = JsonHelper.DeserializeObject<CreateTaskModel>(result.JsonStr);
@@ -657,7 +658,7 @@ namespace IxraNex.WebServer.Model
                     return deserializeObject.data.task_id;
                 }
 
-                throw new WebServerException(function, "data.status is not 200", VideoTranslateSubtitleUrl + "/translate", HttpHelper.PostMethod,
+                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.PostMethod,
                     result.Code, result.JsonStr, result.Exception)
                 {
                     Body = result.RequestBody,
@@ -670,7 +671,7 @@ namespace IxraNex.WebServer.Model
                 throw result.Exception;
             }
 
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateSubtitleUrl + "/translate", HttpHelper.PostMethod,
+            throw new WebServerException(function, "data.status is not 200", url, HttpHelper.PostMethod,
                     result.Code, result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
@@ -831,7 +832,8 @@ namespace IxraNex.WebServer.Model
                 task_ids = taskIds,
                 type
             };
-            HttpResult result = await HttpHelper.HttpPost(VideoTranslateUrl + "/batch/delete", param, apiToken);
+            string url = VideoTranslateUrl + "/batch/delete";
+            HttpResult result = await HttpHelper.HttpPost(url, param, apiToken);
             if (result.Code == (int)HttpStatusCode.OK && !string.IsNullOrEmpty(result.JsonStr))
             {
                 CreateTaskModel deserializeObject = JsonHelper.DeserializeObject<CreateTaskModel>(result.JsonStr);
@@ -840,7 +842,7 @@ namespace IxraNex.WebServer.Model
                     return true;
                 }
 
-                throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl + "/batch/delete", HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
+                throw new WebServerException(function, "data.status is not 200", url, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
                 {
                     Body = result.RequestBody,
                     ErrorCode = deserializeObject.status.ToString()
@@ -851,7 +853,7 @@ namespace IxraNex.WebServer.Model
             {
                 throw result.Exception;
             }
-            throw new WebServerException(function, "data.status is not 200", VideoTranslateUrl + "/batch/delete", HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
+            throw new WebServerException(function, "data.status is not 200", url, HttpHelper.PostMethod, result.Code, result.JsonStr, result.Exception)
             {
                 Body = result.RequestBody,
                 ErrorCode = result.Code.ToString()
