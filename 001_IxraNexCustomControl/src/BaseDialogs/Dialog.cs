@@ -187,13 +187,11 @@ namespace IxraNex.CustomControl.BaseDialogs
                 // false; the UI stays responsive meanwhile.
                 Dispatcher.PushFrame(dialog.frame);
             }
-            catch (Exception)
-            {
-            }
             finally
             {
-                // Runs even if the frame throws, so the overlay is removed and OnClosed fires;
-                // PopupModal then pops the modal count a further time.
+                // Runs even if the frame throws, so the overlay is removed and OnClosed fires before
+                // the error reaches the caller; PopupModal pops the modal count only if the dialog
+                // has not ended it already.
                 UnLoadUI();
                 dialog.PopupModal();
             }
@@ -222,8 +220,9 @@ namespace IxraNex.CustomControl.BaseDialogs
         private bool isModel = true;
 
         /// <summary>
-        /// Modal dialogs only end the frame here; ModalInvoke's finally removes the overlay.
-        /// Non-modal dialogs remove their overlay directly.
+        /// Modal dialogs only end the frame here, and pop the modal count once for the frame;
+        /// ModalInvoke's finally removes the overlay. Non-modal dialogs remove their overlay
+        /// directly.
         /// </summary>
         protected void PopupModal()
         {
@@ -232,8 +231,9 @@ namespace IxraNex.CustomControl.BaseDialogs
                 if (frame != null)
                 {
                     frame.Continue = false;
+                    frame = null;
+                    ComponentDispatcher.PopModal();
                 }
-                ComponentDispatcher.PopModal();
             }
             else
             {

@@ -202,7 +202,7 @@ namespace IxraNex.CustomControl.Controls
 			foreach (TreeViewItem tempItem in Menus)
 			{
 				//item 可能被添加VirualizeItems容器
-				if (tempItem.Parent != null)
+				if (tempItem.Parent != null && tempItem.Parent != treeView)
 				{
 					//禁止动态添加和删除Items
 					remove.Add(tempItem);
@@ -317,15 +317,13 @@ namespace IxraNex.CustomControl.Controls
 			for (int i = 0; i < itemsControl.Items.Count; i++)
 			{
 				var itemPanel = (ContentPresenter)itemsControl.ItemContainerGenerator.ContainerFromIndex(i);
-				var previousItemHeight = 0D;
-				if (i > 0)
-				{
-					previousItemHeight = ((ContentPresenter)itemsControl.ItemContainerGenerator.ContainerFromIndex(i - 1)).ActualHeight;
-				}
 				if (itemPanel != null)
 				{
+					// The position is relative to the viewport, so the item whose bottom is still
+					// below the viewport's top is the one at the top: with 100px items, offset 50
+					// selects the first and offset 150 the second.
 					var position = itemPanel.TransformToAncestor(scrollViewer).Transform(new Point(0, 0));
-					if (scrollViewer.VerticalOffset - previousItemHeight <= position.Y)
+					if (position.Y + itemPanel.ActualHeight > 0)
 					{
 						var current = bindings.FirstOrDefault(s => s.Value == i).Key;
 						// Selected is raised while IsSelected is being set, so the flag suppresses

@@ -64,17 +64,21 @@ namespace IxraNex.CustomControl.Dialogs
         /// <returns></returns>
         public DialogResult ShowDialog(Func<bool> closeAction = null, bool showClose = true)
         {
-            closeBtn.Visibility = showClose ? Visibility.Visible : Visibility.Collapsed;
            var result = DialogResult.No;
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
+                closeBtn.Visibility = showClose ? Visibility.Visible : Visibility.Collapsed;
                 if (closeAction != null)
                 {
                     // A null argument keeps whatever callback was already set, so a veto installed
                     // by an earlier call still applies.
                     CloseAction = closeAction;
                 }
-                ModalInvoke(this, null);
+                // No stays the result when the dialog is not shown.
+                if (ModalInvoke(this, null))
+                {
+                    result = DialogResult;
+                }
             }));
             return result;
         }
