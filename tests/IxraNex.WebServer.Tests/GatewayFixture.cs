@@ -3,7 +3,7 @@ using IxraNexGateway;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
 
-// HttpHelper shares one HttpClient whose default headers every call changes.
+// Some tests point GoConfig's domain, which the whole process shares, at another gateway for a while.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace IxraNex.WebServer.Tests;

@@ -95,16 +95,7 @@ namespace IxraNex.WebServer.Helper
         public static async Task<HttpResult> HttpPost(string url, object data, string token,
             CancellationToken cancellationToken = default)
         {
-            // The Authorization header is set on the shared client's default headers, so it
-            // applies to every request sent through httpClient until the next call changes it.
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            // An empty or null token clears the header, so a token from an earlier call is not
-            // sent again.
-            if (string.IsNullOrEmpty(token))
-            {
-                httpClient.DefaultRequestHeaders.Authorization = null;
-            }
-            return await Request(HttpMethod.Post, url, JsonConvert.SerializeObject(data), cancellationToken);
+            return await Request(HttpMethod.Post, url, token, JsonConvert.SerializeObject(data), cancellationToken);
         }
 
         /// <summary>
@@ -116,12 +107,7 @@ namespace IxraNex.WebServer.Helper
         public static async Task<HttpResult> HttpGetAsync(string url, string token,
             CancellationToken cancellationToken = default)
         {
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            if (string.IsNullOrEmpty(token))
-            {
-                httpClient.DefaultRequestHeaders.Authorization = null;
-            }
-            return await Request(HttpMethod.Get, url, null, cancellationToken);
+            return await Request(HttpMethod.Get, url, token, null, cancellationToken);
         }
 
         /// <summary>
@@ -133,12 +119,7 @@ namespace IxraNex.WebServer.Helper
         public static async Task<HttpResult> HttpGetAsync(string url, object data, string token,
             CancellationToken cancellationToken = default)
         {
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            if (string.IsNullOrEmpty(token))
-            {
-                httpClient.DefaultRequestHeaders.Authorization = null;
-            }
-            return await Request(HttpMethod.Get, url, JsonConvert.SerializeObject(data), cancellationToken);
+            return await Request(HttpMethod.Get, url, token, JsonConvert.SerializeObject(data), cancellationToken);
         }
 
         /// <summary>
@@ -150,12 +131,7 @@ namespace IxraNex.WebServer.Helper
         public static async Task<HttpResult> HttpDeleteAsync(string url, string token,
             CancellationToken cancellationToken = default)
         {
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            if (string.IsNullOrEmpty(token))
-            {
-                httpClient.DefaultRequestHeaders.Authorization = null;
-            }
-            return await Request(HttpMethod.Delete, url, null, cancellationToken);
+            return await Request(HttpMethod.Delete, url, token, null, cancellationToken);
         }
 
         /// <summary>
@@ -168,12 +144,7 @@ namespace IxraNex.WebServer.Helper
         public static async Task<HttpResult> HttpDeleteAsync(string url, object data, string token,
             CancellationToken cancellationToken = default)
         {
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            if (string.IsNullOrEmpty(token))
-            {
-                httpClient.DefaultRequestHeaders.Authorization = null;
-            }
-            return await Request(HttpMethod.Delete, url, JsonConvert.SerializeObject(data), cancellationToken);
+            return await Request(HttpMethod.Delete, url, token, JsonConvert.SerializeObject(data), cancellationToken);
         }
 
         /// <summary>
@@ -186,23 +157,18 @@ namespace IxraNex.WebServer.Helper
         public static async Task<HttpResult> HttpPutAsync(string url, object data, string token,
             CancellationToken cancellationToken = default)
         {
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            if (string.IsNullOrEmpty(token))
-            {
-                httpClient.DefaultRequestHeaders.Authorization = null;
-            }
-            return await Request(HttpMethod.Put, url, JsonConvert.SerializeObject(data), cancellationToken);
+            return await Request(HttpMethod.Put, url, token, JsonConvert.SerializeObject(data), cancellationToken);
         }
 
 
-        static async Task<HttpResult> Request(HttpMethod method, string url, string content = null,
+        static async Task<HttpResult> Request(HttpMethod method, string url, string token, string content = null,
             CancellationToken cancellationToken = default)
         {
             // Code -1 with an empty JsonStr marks "no response received"; it is overwritten by
             // every attempt.
             var httpResult = new HttpResult() { Code = -1, JsonStr = "" };
             // The host is lower-cased before lookup, so mixed-case URLs still find their mirror
-            // list; the replacement below relies on Uri.Host already being lower-case.
+            // list; the replacement below ignores case for the same reason.
             var host = new Uri(url).Host.ToLower();
             if (domains.ContainsKey(host))
             {
@@ -214,14 +180,14 @@ namespace IxraNex.WebServer.Helper
                     // A new request message is built per attempt because HttpClient refuses to
                     // send the same HttpRequestMessage twice; the content is rebuilt for the same
                     // reason.
-                    var httpRequest = new HttpRequestMessage(method, url.Replace(host, uhost));
+                    var httpRequest = new HttpRequestMessage(method, url.Replace(host, uhost, StringComparison.OrdinalIgnoreCase));
                     if (content != null)
                     {
                         httpRequest.Content = new StringContent(content, Encoding.UTF8, "application/json");
 
                     }
 
-                    httpResult = await InnerRequest(httpRequest, cancellationToken);
+                    httpResult = await InnerRequest(httpRequest, token, cancellationToken);
 
                     // Only HttpRequestException moves on to the next host. A non-200 reply, a
                     // cancellation or any other failure stops the loop and is returned as is, so a
@@ -240,7 +206,7 @@ namespace IxraNex.WebServer.Helper
                     httpRequest.Content = new StringContent(content, Encoding.UTF8, "application/json");
 
                 }
-                httpResult = await InnerRequest(httpRequest, cancellationToken);
+                httpResult = await InnerRequest(httpRequest, token, cancellationToken);
 
             }
             // The request body is kept only on failure so callers can report it; it stays null
@@ -254,9 +220,15 @@ namespace IxraNex.WebServer.Helper
 
         /// <summary>
         /// Sends one prepared request and turns the outcome into an HttpResult; it never throws.
+        /// The token goes on this request alone, so concurrent calls never send each other's; an
+        /// empty or null token sends none.
         /// </summary>
-        static async Task<HttpResult> InnerRequest(HttpRequestMessage httpRequest,  CancellationToken cancellationToken = default)
+        static async Task<HttpResult> InnerRequest(HttpRequestMessage httpRequest, string token, CancellationToken cancellationToken = default)
         {
+            if (!string.IsNullOrEmpty(token))
+            {
+                httpRequest.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            }
             var httpResult = new HttpResult() { Code = -1, JsonStr = "" };
             try
             {
@@ -290,11 +262,11 @@ namespace IxraNex.WebServer.Helper
         public static async Task<HttpResult> HttpPostStream(string url, object data, string token,
             CancellationToken cancellationToken = default)
         {
-            // Unlike the other senders this does not clear the header for an empty token, and it
+            // Unlike the other senders this sends the header even for an empty token, and it
             // skips the mirror fallback in Request.
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
             var content = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
             var httpRequest = new HttpRequestMessage(HttpMethod.Post, url) { Content = content };
+            httpRequest.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             httpRequest.Headers.Add("Accept", "text/event-stream");
             var httpResult = new HttpResult() { Code = -1, JsonStr = "" };
             try
