@@ -240,20 +240,16 @@ namespace IxraNex.WebServer
                 }
                 else
                 {
-                    // Only codes above 500 count toward the retry limit; a 500 or any 4xx code
-                    // keeps polling with no limit.
-                    if (audiout.Code > 500)
+                    // Every failed poll, whatever its code, counts toward the retry limit.
+                    retryCount++;
+                    // Throws on the fifth such failure; the count is not reset by later
+                    // successful polls.
+                    if (retryCount == maxRetry)
                     {
-                        retryCount++;
-                        // Throws on the fifth such failure; the count is not reset by later
-                        // successful polls.
-                        if (retryCount == maxRetry)
+                        throw new WebServerException(function, audiout.Error, url, HttpHelper.GetMethod, audiout.Code, audiout.JsonStr, audiout.Exception)
                         {
-                            throw new WebServerException(function, audiout.Error, url, HttpHelper.GetMethod, audiout.Code, audiout.JsonStr, audiout.Exception)
-                            {
-                                ErrorCode = audiout.Code.ToString()
-                            };
-                        }
+                            ErrorCode = audiout.Code.ToString()
+                        };
                     }
                 }
                 // The delay runs even after the final state is read, so every call waits at least
@@ -327,7 +323,8 @@ namespace IxraNex.WebServer
         }
 
         /// <summary>
-        /// Returns on the first successful response that has data, whatever its progress or state.
+        /// Returns on the first successful response that has data, whatever its progress or state;
+        /// a failed poll or one without data is polled again, up to five failures.
         /// </summary>
         public async Task<SunmmaryResult.SunmmaryResultData> AiTextSummary(string taskId, double totalTime)
         {
@@ -337,6 +334,8 @@ namespace IxraNex.WebServer
             string id = string.Empty;
             SunmmaryResult sunmmaryResult = null;
             HttpResult sunmmary = new HttpResult();
+            int maxRetry = 5;
+            int retryCount = 0;
             do
             {
                 // Bumps progress by one per poll before the real value arrives.
@@ -351,9 +350,8 @@ namespace IxraNex.WebServer
                     {
                         if (sunmmaryResult.data != null)
                         {
-                            // Maps 0–100 to 66 and up, capped at 100; e.g. 40% gives 66 + 26 = 92,
-                            // and anything above about 52% reaches the cap.
-                            Progress = Math.Min(66 + Convert.ToInt32((sunmmaryResult.data.progress / 100.00) * 66),100);
+                            // Maps 0–100 to 66–100; e.g. 40% gives 66 + 14 = 80.
+                            Progress = Math.Min(66 + Convert.ToInt32((sunmmaryResult.data.progress / 100.00) * 34),100);
 
                             return sunmmaryResult.data;
                         }
@@ -366,9 +364,20 @@ namespace IxraNex.WebServer
                         };
                     }
                 }
+                else
+                {
+                    retryCount++;
+                    if (retryCount == maxRetry)
+                    {
+                        throw new WebServerException(function, sunmmary.Error, url, HttpHelper.GetMethod, sunmmary.Code, sunmmary.JsonStr, sunmmary.Exception)
+                        {
+                            ErrorCode = sunmmary.Code.ToString()
+                        };
+                    }
+                }
                 await Task.Delay(AwaitTaskDelay);
 
-            } while (state == 1 || state < 0);
+            } while (state != 1 && state >= 0);
 
             if (state < 0)
             {
@@ -610,8 +619,8 @@ namespace IxraNex.WebServer
                                 return questionResult.data;
                             }
                         }
-                        // Runs when data is null too, which then throws NullReferenceException.
-                        Console.WriteLine($"当前热门问题状态：{questionResult.data.state}，进度：{questionResult.data.progress}%");
+                        // Runs when data is null too; the poll then goes on.
+                        Console.WriteLine($"当前热门问题状态：{questionResult.data?.state}，进度：{questionResult.data?.progress}%");
                     }
                     else
                     {

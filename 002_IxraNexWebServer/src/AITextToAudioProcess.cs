@@ -6,6 +6,7 @@ using IxraNex.WebServer.Model.AITextToVoice;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -110,15 +111,15 @@ public class AITextToAudioProcess
     public async Task<VoicesData> GetVoicesAsync(string soundType, string appLang, string translationLang, string text, int type = 0, CancellationToken cancellationToken = default)
     {
         string url;
-        // Type 1 leaves out the text parameter and sends type; every other value sends the text
-        // and no type. The text is put into the query string without escaping.
+        // Type 1 leaves out the text parameter and sends type; every other value sends the text,
+        // escaped, and no type.
         if (type == 1)
         {
             url = $"{TextToSpeechAuthUrl}/voices?category={soundType}&language={appLang}&text_language={translationLang}&version=2&type={type}";
         }
         else
         {
-            url = $"{TextToSpeechAuthUrl}/voices?category={soundType}&language={appLang}&text={text}&text_language={translationLang}&version=2";
+            url = $"{TextToSpeechAuthUrl}/voices?category={soundType}&language={appLang}&text={WebUtility.UrlEncode(text)}&text_language={translationLang}&version=2";
         }
         var httpResult = await HttpHelper.HttpGetAsync(url, apiToken, cancellationToken);
         if (httpResult.Code != 200)
@@ -313,9 +314,13 @@ public class AITextToAudioProcess
         {
             throw new Exception("数据解析错误", ex);
         }
-        catch (TaskCanceledException ex)
+        catch (OperationCanceledException ex)
         {
             throw ex;
+        }
+        catch (WebServerException)
+        {
+            throw;
         }
         catch (Exception ex)
         {
@@ -532,11 +537,12 @@ public class AITextToAudioProcess
     private async Task<SpeechResult<SpeechSingleData>> GetSpeechResultInternal(string taskId, CancellationToken cancellationToken = default)
     {
         // Status URL is the create URL plus the task id; the loop polls every 500 ms until state
-        // is 1, with no upper bound on attempts or time.
+        // is 1, or negative for a failed task, which is returned as is, with no upper bound on
+        // attempts or time.
         var url = $"{TextToSpeechAuthUrl}/{taskId}";
         SpeechResult<SpeechSingleData> speechResultData = null;
 
-        while (speechResultData?.data?.state != 1)
+        while (speechResultData?.data?.state != 1 && !(speechResultData?.data?.state < 0))
         {
             cancellationToken.ThrowIfCancellationRequested();
             var httpResult = await HttpHelper.HttpGetAsync(url, apiToken, cancellationToken);
@@ -791,8 +797,8 @@ public class AITextToAudioProcess
     public async Task<HistoryData> GetMultipleHistoryResult(int page, string search)
     {
         // The page size is fixed at 20 and results are ordered by last update; the search text is
-        // not escaped.
-        var url = $"{TextToSpeechAuthUrl}/multiple?" + $"page={page}&per_page=20&order_by=updated_at&search={search}";
+        // escaped.
+        var url = $"{TextToSpeechAuthUrl}/multiple?" + $"page={page}&per_page=20&order_by=updated_at&search={WebUtility.UrlEncode(search)}";
         var httpResult = await HttpHelper.HttpGetAsync(url, apiToken);
         if (httpResult.Code == 200)
         {

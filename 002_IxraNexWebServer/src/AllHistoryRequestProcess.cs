@@ -2,6 +2,7 @@ using IxraNex.WebServer.Exceptions;
 using IxraNex.WebServer.Helper;
 using IxraNex.WebServer.Model;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 
 namespace IxraNex.WebServer
@@ -23,9 +24,9 @@ namespace IxraNex.WebServer
         /// <returns></returns>
         public async Task<AudioToTextResult.AudioToTextData> AllHistoryRequest(string apiToken, string search, int page)
         {
-            // The search text goes into the query string unescaped, and each page holds 20 rows
+            // The search text goes into the query string escaped, and each page holds 20 rows
             // ordered by last update.
-            var url = Url + "?" + $"page={page}&per_page=20&order_by=updated_at&search={search}";
+            var url = Url + "?" + $"page={page}&per_page=20&order_by=updated_at&search={WebUtility.UrlEncode(search)}";
 
             AudioToTextResult getResult = null;
 
@@ -80,9 +81,9 @@ namespace IxraNex.WebServer
             {
                 AudioToTextResult deleteResult = JsonHelper.DeserializeObject<AudioToTextResult>(result.JsonStr);
 
-                // Unlike the listing call, a body that cannot be parsed ends in a
-                // NullReferenceException here rather than a WebServerException.
-                if (deleteResult.status == 200)
+                // As in the listing call, a body that cannot be parsed ends in the status
+                // exception rather than a null dereference.
+                if (deleteResult?.status == 200)
                 {
                     return true;
                 }
@@ -170,7 +171,7 @@ namespace IxraNex.WebServer
             {
                 AudioToTextResult getResult = JsonHelper.DeserializeObject<AudioToTextResult>(result.JsonStr);
 
-                if (getResult.status == 200)
+                if (getResult?.status == 200)
                 {
                     return getResult;
                 }

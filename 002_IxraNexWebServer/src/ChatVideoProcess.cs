@@ -116,12 +116,12 @@ namespace IxraNex.WebServer
             }
 
             var summary = JsonHelper.DeserializeObject<CreateChatVideoResult>(result.JsonStr);
-            // The server's status is reported in place of the HTTP code, and a body that cannot be
-            // parsed leaves summary null, so this line dereferences it.
+            // The server's status is reported in place of the HTTP code; a body that cannot be
+            // parsed leaves summary null and reports the HTTP code.
             if (summary?.data == null)
             {
                 throw new WebServerException(function, result.Error, ChatVideoUrl,
-                    HttpHelper.PostMethod, summary.status, result.JsonStr, result.Exception);
+                    HttpHelper.PostMethod, summary?.status ?? result.Code, result.JsonStr, result.Exception);
             }
 
             return summary.data;
@@ -147,7 +147,7 @@ namespace IxraNex.WebServer
                         result.Code, result.JsonStr, result.Exception);
                 }
                
-               getConversationData = JsonHelper.DeserializeObject<GetConversationDataResult>(result.JsonStr).data;
+               getConversationData = JsonHelper.DeserializeObject<GetConversationDataResult>(result.JsonStr)?.data;
                 if (getConversationData != null)
                 {
                     // The server's progress of 0 to 100 is mapped onto 50 to 100; for example, a

@@ -141,11 +141,10 @@ public static class SpeechRoutes
 
     /// <summary>
     /// Creates a speech task, or refuses text with prohibited words by an empty task id. Blank text
-    /// for one voice is refused outright; for the other kinds it makes a task that fails.
+    /// makes a task that fails.
     /// </summary>
     static IResult CreateSpeech(string kind, JsonObject input, string text)
     {
-        if (kind == SpeechKind && text.Trim() == "") return Reply(null, 400, "Text is empty");
         var words = ProhibitedIn(text);
         if (words.Count > 0)
         {

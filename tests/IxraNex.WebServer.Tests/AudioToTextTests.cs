@@ -129,12 +129,14 @@ public class AudioToTextTests
         var history = new AllHistoryRequestProcess("test");
 
         var found = await history.AllHistoryRequest(Token, "archive", 1);
+        var ampersand = await history.AllHistoryRequest(Token, "archive & co", 1);
         var renamed = await history.GetUpdateData(first.task_id, "Archive gamma", Token);
         Assert.True(await history.DeleteHistory(Token, first.id));
         Assert.True(await history.DeleteSpeechToTextRecords(new List<string> { second.task_id }, 1, Token));
         var left = await history.AllHistoryRequest(Token, "archive", 1);
 
         Assert.Equal(new[] { second.task_id, first.task_id }, found.items.Select(i => i.task_id));
+        Assert.Empty(ampersand.items);
         Assert.Equal("Archive gamma", renamed.data.items[0].title);
         Assert.Empty(left.items);
     }
@@ -174,10 +176,33 @@ public class AudioToTextTests
         var noToken = await Assert.ThrowsAsync<WebServerException>(() => new AIAudioToTextProcess("transcribe", "t", "").AiAudioToText("file-1", 1));
         var unknown = await Assert.ThrowsAsync<WebServerException>(() => new AIAudioToTextProcess("detail", "t", Token).GetConversationDataTask("missing"));
         var failed = await Assert.ThrowsAsync<WebServerException>(() => Transcribe(new AIAudioToTextProcess("test", "No file", Token), ""));
+        var lostTask = await Assert.ThrowsAsync<WebServerException>(() => new AIAudioToTextProcess("poll", "t", Token).GetTaskResult("missing", 1).WaitAsync(TimeSpan.FromMinutes(1)));
+        var lostSummary = await Assert.ThrowsAsync<WebServerException>(() => new AIAudioToTextProcess("summary", "t", Token).AiTextSummary("missing", 1));
 
         Assert.Equal((401, GoConfig.AudioRecognitionUrl, "POST", "transcribe"), (noToken.Code, noToken.Url, noToken.Method, noToken.Function));
         Assert.Equal(404, unknown.Code);
         Assert.Equal("-1", failed.ErrorCode);
+        Assert.Equal((404, 404), (lostTask.Code, lostSummary.Code));
+    }
+
+    [Fact]
+    public async Task Concurrent_calls_each_send_their_own_token()
+    {
+        var calls = Enumerable.Range(0, 2000).Select(i => Task.Run(async () =>
+        {
+            var token = i % 2 == 0 ? Token : "";
+            try
+            {
+                await AudioToTextEquityServer.GetAudioToTextEquity("test", token, "en");
+                return token != "";
+            }
+            catch (WebServerException e) when (e.Code == 401)
+            {
+                return token == "";
+            }
+        }));
+
+        Assert.All(await Task.WhenAll(calls), Assert.True);
     }
 
     [Fact]

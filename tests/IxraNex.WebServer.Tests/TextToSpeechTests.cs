@@ -17,7 +17,7 @@ public class TextToSpeechTests
     {
         var languages = await speech.GetTranslationLanguagesAsync("en");
         var categories = await speech.GetTranslationSoundTypesAsync("fr", "en");
-        var voices = await speech.GetVoicesAsync("News", "en", "fr", "Bonjour");
+        var voices = await speech.GetVoicesAsync("News", "en", "fr", "Bonjour #1 & co");
         var voice = Assert.Single(voices.items);
         var posted = await speech.PostFavorites(1, voice.id);
         var favourites = await speech.GetVoicesAsync("", "en", "fr", "", type: 1);
@@ -53,6 +53,15 @@ public class TextToSpeechTests
     }
 
     [Fact]
+    public async Task Writing_help_can_be_cancelled_while_it_streams()
+    {
+        using var cancel = new CancellationTokenSource();
+        speech.OnCharacterReceived = _ => cancel.Cancel();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => speech.HelpWriteRequest("a brave fox", "en", cancellationToken: cancel.Token));
+    }
+
+    [Fact]
     public async Task Text_translation_runs_to_its_result()
     {
         var result = await speech.ExecuteTranslationProcess("Good morning", "de");
@@ -73,7 +82,7 @@ public class TextToSpeechTests
         await file.CopyToAsync(bytes);
         var finalProgress = progress.Last();
         var refused = await speech.ProcessSpeechTask("wav", 1.0, 1, "This word is forbidden here.", "Bad", "en-US-Ava", 50, "en");
-        var blank = await Assert.ThrowsAsync<WebServerException>(() => speech.ProcessSpeechTask("wav", 1.0, 1, " ", "Blank", "en-US-Ava", 50, "en"));
+        var blank = await speech.ProcessSpeechTask("wav", 1.0, 1, " ", "Blank", "en-US-Ava", 50, "en").WaitAsync(TimeSpan.FromMinutes(1));
 
         Assert.Equal(100, finalProgress);
         Assert.Equal(1, result.data.state);
@@ -81,7 +90,7 @@ public class TextToSpeechTests
         Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(bytes.ToArray(), 0, 4));
         Assert.Null(refused.data.task_id);
         Assert.Equal(new[] { "forbidden" }, refused.data.prohibited_words);
-        Assert.Equal(400, blank.Code);
+        Assert.Equal(-1, blank.data.state);
     }
 
     [Fact]
@@ -117,7 +126,9 @@ public class TextToSpeechTests
     public async Task An_authorised_call_without_a_token_is_refused()
     {
         var error = await Assert.ThrowsAsync<WebServerException>(() => new AITextToAudioProcess("favourite", "").PostFavorites(1, 1));
+        var writing = await Assert.ThrowsAsync<WebServerException>(() => new AITextToAudioProcess("write", "").HelpWriteRequest("a brave fox", "en"));
 
         Assert.Equal((401, "POST", "favourite"), (error.Code, error.Method, error.Function));
+        Assert.Equal(401, writing.Code);
     }
 }

@@ -1,5 +1,6 @@
 using IxraNex.WebServer.Exceptions;
 using IxraNex.WebServer.Model;
+using IxraNexGateway;
 using Xunit;
 using static IxraNex.WebServer.Tests.GatewayFixture;
 
@@ -100,6 +101,32 @@ public class VideoTests
         Assert.Equal(3, await VideoTranslateServer.GetRecordAssociationResult(id, Token));
         Assert.Equal(record.translation_subtitles.Select(s => s.text), (await retried).translation_subtitles.Select(s => s.text));
         Assert.Equal("[fr] See you soon.", (await single).result);
+    }
+
+    [Fact]
+    public async Task A_single_subtitle_poll_gives_up_when_the_gateway_is_gone()
+    {
+        var record = await Translate("clip-8", "Short clip");
+        var domain = GoConfig.cnDomain;
+        var gateway = Gateway.Create(new[] { "--urls", "http://127.0.0.1:0" });
+        await gateway.StartAsync();
+        try
+        {
+            GoConfig.cnDomain = gateway.Urls.First() + Gateway.PathBase + "/{0}";
+            AIAudioToTextProcess.InitArea(true);
+            var polled = new TaskCompletionSource();
+            var single = VideoTranslateServer.TranslateSingleSubtitle(record.task_id, "Bye.", Token, _ => polled.TrySetResult());
+            await Task.WhenAny(polled.Task, single);
+            await gateway.DisposeAsync();
+
+            var error = await Assert.ThrowsAsync<WebServerException>(() => single.WaitAsync(TimeSpan.FromMinutes(1)));
+            Assert.Equal(-1, error.Code);
+        }
+        finally
+        {
+            GoConfig.cnDomain = domain;
+            AIAudioToTextProcess.InitArea(true);
+        }
     }
 
     [Fact]

@@ -283,20 +283,17 @@ namespace IxraNex.WebServer.Model
                 }
                 else
                 {
-                    // Only HTTP codes above 500 count towards the retry limit. After the fifth
-                    // such response the loop throws. Example: five 502 replies spread over about
-                    // 15 s of polling end the wait.
-                    if (result.Code > 500)
+                    // Every failed poll, whatever its code, counts towards the retry limit. After
+                    // the fifth the loop throws. Example: five 401 replies spread over about 15 s
+                    // of polling end the wait.
+                    // The counter is never reset, so failures need not be consecutive.
+                    // Successful polls between them do not restore retries.
+                    retryCount++;
+                    if (retryCount == maxRetry)
                     {
-                        // The counter is never reset, so failures need not be consecutive.
-                        // Successful polls between them do not restore retries.
-                        retryCount++;
-                        if (retryCount == maxRetry)
-                        {
-                            status = result.Code;
-                            throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, 
-                            result.Code, result.JsonStr, result.Exception) { ErrorCode = status.ToString() };
-                        }
+                        status = result.Code;
+                        throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, 
+                        result.Code, result.JsonStr, result.Exception) { ErrorCode = status.ToString() };
                     }
                 }
 
@@ -510,16 +507,13 @@ namespace IxraNex.WebServer.Model
                 }
                 else
                 {
-                    if (result.Code > 500)
+                    retryCount++;
+                    if (retryCount == maxRetry)
                     {
-                        retryCount++;
-                        if (retryCount == maxRetry)
+                        throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, result.Code, result.JsonStr, result.Exception)
                         {
-                            throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, result.Code, result.JsonStr, result.Exception)
-                            {
-                                ErrorCode = result.Code.ToString()
-                            };
-                        }
+                            ErrorCode = result.Code.ToString()
+                        };
                     }
                 }
 
@@ -546,7 +540,7 @@ namespace IxraNex.WebServer.Model
         {
             // version=1 and order_by=updated_at fix the listing shape. The page number is passed
             // through unchecked.
-            string url = VideoTranslateUrl + $"?page={page}&per_page=20&key_words={fileText}&source={SourceParam}&version=1&order_by=updated_at";
+            string url = VideoTranslateUrl + $"?page={page}&per_page=20&key_words={WebUtility.UrlEncode(fileText)}&source={SourceParam}&version=1&order_by=updated_at";
             ResultPara<TranslateRecordDataPara> deserializeObject = null;
             HttpResult result = await HttpHelper.HttpGetAsync(url, apiToken);
             if (result.Code == (int)HttpStatusCode.OK)
@@ -727,16 +721,13 @@ namespace IxraNex.WebServer.Model
                 }
                 else
                 {
-                    if (result.Code > 500)
+                    retryCount++;
+                    if (retryCount == maxRetry)
                     {
-                        retryCount++;
-                        if (retryCount == maxRetry)
+                        throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, result.Code, result.JsonStr, result.Exception)
                         {
-                            throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, result.Code, result.JsonStr, result.Exception)
-                            {
-                                ErrorCode = result.Code.ToString()
-                            };
-                        }
+                            ErrorCode = result.Code.ToString()
+                        };
                     }
                 }
 
@@ -963,16 +954,13 @@ namespace IxraNex.WebServer.Model
                 }
                 else
                 {
-                    if (result.Code > 500)
+                    retryCount++;
+                    if (retryCount == maxRetry)
                     {
-                        retryCount++;
-                        if (retryCount == maxRetry)
+                        throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, result.Code, result.JsonStr, result.Exception)
                         {
-                            throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, result.Code, result.JsonStr, result.Exception)
-                            {
-                                ErrorCode = result.Code.ToString()
-                            };
-                        }
+                            ErrorCode = result.Code.ToString()
+                        };
                     }
                 }
 

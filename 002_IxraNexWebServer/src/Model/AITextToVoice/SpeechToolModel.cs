@@ -24,7 +24,7 @@ namespace IxraNex.WebServer.Model.AITextToVoice
         public System.Collections.Generic.List<BackgroundMusic> data { get; set; }
     }
 
-    public class BackgroundMusic
+    public class BackgroundMusic : INotifyPropertyChanged
     {
         public enum BackgroundMusicType
         {
