@@ -168,7 +168,7 @@ namespace IxraNex.WebServer.Helper
             // every attempt.
             var httpResult = new HttpResult() { Code = -1, JsonStr = "" };
             // The host is lower-cased before lookup, so mixed-case URLs still find their mirror
-            // list; the replacement below ignores case for the same reason.
+            // list; the replacement below relies on Uri.Host already being lower-case.
             var host = new Uri(url).Host.ToLower();
             if (domains.ContainsKey(host))
             {
@@ -180,7 +180,7 @@ namespace IxraNex.WebServer.Helper
                     // A new request message is built per attempt because HttpClient refuses to
                     // send the same HttpRequestMessage twice; the content is rebuilt for the same
                     // reason.
-                    var httpRequest = new HttpRequestMessage(method, url.Replace(host, uhost, StringComparison.OrdinalIgnoreCase));
+                    var httpRequest = new HttpRequestMessage(method, url.Replace(host, uhost));
                     if (content != null)
                     {
                         httpRequest.Content = new StringContent(content, Encoding.UTF8, "application/json");
