@@ -97,21 +97,21 @@ namespace IxraNex.WebServer
                     // ReadLineAsync means the stream closed before an end event arrived.
                     while ((line = await reader.ReadLineAsync()) != null)
                     {
-                        SSEResult obj = JsonConvert.DeserializeObject<SSEResult>(line);
+                        SSEResult sseData = JsonConvert.DeserializeObject<SSEResult>(line);
                         // Event "0" carries a text fragment, "1" carries the final answer, "2" is
                         // skipped; any other type aborts the read with InvalidDataException.
-                        switch (obj.e)
+                        switch (sseData.e)
                         {
                             case "0": //文字分享消息
-                                string prog = obj.d.ToObject<string>();
-                                OnCharacterReceived?.Invoke(prog);
+                                string answerChunk = sseData.d.ToObject<string>();
+                                OnCharacterReceived?.Invoke(answerChunk);
                                 continue;
                             case "2":
                                 continue;
                             case "1": //结束消息
                                 // Returning here leaves the rest of the stream unread; the using
                                 // block disposes the reader and the underlying stream.
-                                return obj.d.ToObject<ChatAnswer>();
+                                return sseData.d.ToObject<ChatAnswer>();
                             default:
                                 throw new InvalidDataException("未知的消息类型");
                         }
@@ -168,9 +168,7 @@ namespace IxraNex.WebServer
             // The URL uses the task id from the constructor, not a per-call id, while the token
             // comes from the parameter, which hides the field.
             var url = Url + "/" + taskid + "/chats/"+messageId;
-            HttpResult result = new HttpResult();
-          
-            result = await HttpHelper.HttpDeleteAsync(url, apiToken);
+            HttpResult result = await HttpHelper.HttpDeleteAsync(url, apiToken);
             if (result.Code == 200)
             {
                 var jsonObject = JsonHelper.DeserializeObject<AudioToTextResult>(result.JsonStr);

@@ -199,23 +199,17 @@ namespace IxraNex.WebServer
             // Polls the same list endpoint with a single task id until the item state is 1 (done)
             // or negative (failed).
             string url = $"{Url}?task_ids={taskId}";
-            int count = 1;
             int state = 0;
-            string id = string.Empty;
             AudioToTextResult result = null;
-            HttpResult audiout = new HttpResult() { Code = -1 };
+            HttpResult httpResult = new HttpResult() { Code = -1 };
             int maxRetry = 5;
             int retryCount = 0;
             do
             {
-                // count and id are never read; neither limits the loop.
-                count += 1;
-
-                audiout = await HttpHelper.HttpGetAsync(url, apiToken);
-                if (audiout.Code == 200)
+                httpResult = await HttpHelper.HttpGetAsync(url, apiToken);
+                if (httpResult.Code == 200)
                 {
-                    string jsonStr = audiout.JsonStr;
-                    result = JsonHelper.DeserializeObject<AudioToTextResult>(audiout.JsonStr);
+                    result = JsonHelper.DeserializeObject<AudioToTextResult>(httpResult.JsonStr);
                     if (result.status == 200)
                     {
                         if (result.data != null)
@@ -232,7 +226,7 @@ namespace IxraNex.WebServer
                     }
                     else
                     {
-                        throw new WebServerException(function, "data.status is not 200", url, HttpHelper.GetMethod, audiout.Code, audiout.JsonStr, audiout.Exception)
+                        throw new WebServerException(function, "data.status is not 200", url, HttpHelper.GetMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception)
                         {
                             ErrorCode = result.status.ToString()
                         };
@@ -246,9 +240,9 @@ namespace IxraNex.WebServer
                     // successful polls.
                     if (retryCount == maxRetry)
                     {
-                        throw new WebServerException(function, audiout.Error, url, HttpHelper.GetMethod, audiout.Code, audiout.JsonStr, audiout.Exception)
+                        throw new WebServerException(function, httpResult.Error, url, HttpHelper.GetMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception)
                         {
-                            ErrorCode = audiout.Code.ToString()
+                            ErrorCode = httpResult.Code.ToString()
                         };
                     }
                 }
@@ -259,7 +253,7 @@ namespace IxraNex.WebServer
 
             if (state < 0)
             {
-                throw new WebServerException(function, audiout.Error, url, HttpHelper.GetMethod, audiout.Code, audiout.JsonStr, audiout.Exception)
+                throw new WebServerException(function, httpResult.Error, url, HttpHelper.GetMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception)
                 {
                     ErrorCode = state.ToString()
                 };
@@ -329,38 +323,34 @@ namespace IxraNex.WebServer
         public async Task<SunmmaryResult.SunmmaryResultData> AiTextSummary(string taskId, double totalTime)
         {
             string url = Url + "/" + taskId;
-            int count = 1;
             int state = 0;
-            string id = string.Empty;
-            SunmmaryResult sunmmaryResult = null;
-            HttpResult sunmmary = new HttpResult();
+            SunmmaryResult summaryResult = null;
+            HttpResult httpResult = new HttpResult();
             int maxRetry = 5;
             int retryCount = 0;
             do
             {
                 // Bumps progress by one per poll before the real value arrives.
                 Progress += 1;
-                count += 1;
-                sunmmary = await HttpHelper.HttpGetAsync(url, apiToken);
-                if (sunmmary.Code == 200)
+                httpResult = await HttpHelper.HttpGetAsync(url, apiToken);
+                if (httpResult.Code == 200)
                 {
-                    string jsonStr = sunmmary.JsonStr;
-                    sunmmaryResult = JsonHelper.DeserializeObject<SunmmaryResult>(jsonStr);
-                    if (sunmmaryResult.status == 200)
+                    summaryResult = JsonHelper.DeserializeObject<SunmmaryResult>(httpResult.JsonStr);
+                    if (summaryResult.status == 200)
                     {
-                        if (sunmmaryResult.data != null)
+                        if (summaryResult.data != null)
                         {
                             // Maps 0–100 to 66–100; e.g. 40% gives 66 + 14 = 80.
-                            Progress = Math.Min(66 + Convert.ToInt32((sunmmaryResult.data.progress / 100.00) * 34),100);
+                            Progress = Math.Min(66 + Convert.ToInt32((summaryResult.data.progress / 100.00) * 34),100);
 
-                            return sunmmaryResult.data;
+                            return summaryResult.data;
                         }
                     }
                     else
                     {
-                        throw new WebServerException(function, "data.Status is not 200", url, HttpHelper.GetMethod, sunmmary.Code, sunmmary.JsonStr, sunmmary.Exception)
+                        throw new WebServerException(function, "data.Status is not 200", url, HttpHelper.GetMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception)
                         {
-                            ErrorCode = sunmmaryResult.status.ToString()
+                            ErrorCode = summaryResult.status.ToString()
                         };
                     }
                 }
@@ -369,9 +359,9 @@ namespace IxraNex.WebServer
                     retryCount++;
                     if (retryCount == maxRetry)
                     {
-                        throw new WebServerException(function, sunmmary.Error, url, HttpHelper.GetMethod, sunmmary.Code, sunmmary.JsonStr, sunmmary.Exception)
+                        throw new WebServerException(function, httpResult.Error, url, HttpHelper.GetMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception)
                         {
-                            ErrorCode = sunmmary.Code.ToString()
+                            ErrorCode = httpResult.Code.ToString()
                         };
                     }
                 }
@@ -381,9 +371,9 @@ namespace IxraNex.WebServer
 
             if (state < 0)
             {
-                throw new WebServerException(function, sunmmary.Error, url, HttpHelper.GetMethod, sunmmary.Code, sunmmary.JsonStr, sunmmary.Exception);
+                throw new WebServerException(function, httpResult.Error, url, HttpHelper.GetMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
             }
-            return sunmmaryResult.data;
+            return summaryResult.data;
         }
 
         /// <summary>
@@ -440,8 +430,8 @@ namespace IxraNex.WebServer
                                 return sseData.d.ToObject<ChatAnswer>();
                             // Kind "0" is a text fragment passed on to OnSummaryCharacterReceived.
                             case "0":
-                                string str = sseData.d.ToObject<string>();
-                                OnSummaryCharacterReceived?.Invoke(str);
+                                string answerChunk = sseData.d.ToObject<string>();
+                                OnSummaryCharacterReceived?.Invoke(answerChunk);
                                 continue;
                             case null:
                                 return null;
@@ -519,7 +509,6 @@ namespace IxraNex.WebServer
         {
             string url = Url + "/" + taskId + string.Format("/translations?language={0}&selected_type={1}", language, selectedType);
             int state = 0;
-            string id = string.Empty;
             TranslationResult translationResult = null;
             HttpResult result = new HttpResult() { Code = -1 };
             do
@@ -528,7 +517,6 @@ namespace IxraNex.WebServer
                 result = await HttpHelper.HttpGetAsync(url, apiToken, cancellationToken);
                 if (result.Code == 200)
                 {
-                    string jsonStr = result.JsonStr;
                     translationResult = JsonHelper.DeserializeObject<TranslationResult>(result.JsonStr);
                     if (translationResult.status == 200)
                     {
@@ -606,7 +594,6 @@ namespace IxraNex.WebServer
                 result = await HttpHelper.HttpGetAsync(Url + "/" + id + "/questions", apiToken, cancellationToken);
                 if (result.Code == 200)
                 {
-                    string jsonStr = result.JsonStr;
                     questionResult = JsonHelper.DeserializeObject<QuestionResult>(result.JsonStr);
                     if (questionResult.status == 200)
                     {

@@ -276,18 +276,18 @@ public class AITextToAudioProcess
                 while ((line = await reader.ReadLineAsync()) != null)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    var ssm = JsonConvert.DeserializeObject<SSEResult>(line);
+                    var sseData = JsonConvert.DeserializeObject<SSEResult>(line);
                     // Event "0" carries a text fragment that is pushed to OnCharacterReceived as
                     // it arrives, "1" carries the final answer and ends the stream, "2" is
                     // skipped, and anything else ends the stream with the status as the message.
-                    switch (ssm.e)
+                    switch (sseData.e)
                     {
                         case "0":
-                            var asking_answer = ssm.d.ToObject<string>();
-                            OnCharacterReceived?.Invoke(asking_answer);
+                            var answerChunk = sseData.d.ToObject<string>();
+                            OnCharacterReceived?.Invoke(answerChunk);
                             break;
                         case "1":
-                            HelpWriteAnswer answer = ssm.d.ToObject<HelpWriteAnswer>();
+                            HelpWriteAnswer answer = sseData.d.ToObject<HelpWriteAnswer>();
                             return new HelpWriteRequestResult
                             {
                                 Answer = answer,
@@ -297,7 +297,7 @@ public class AITextToAudioProcess
                         default:
                             return new HelpWriteRequestResult
                             {
-                                StatusMessage = ssm.status.ToString(),
+                                StatusMessage = sseData.status.ToString(),
                             };
                     }
                 }
@@ -570,7 +570,6 @@ public class AITextToAudioProcess
             {
                 throw new WebServerException(function, httpResult.Error, url, HttpHelper.GetMethod, httpResult.Code, httpResult.JsonStr, httpResult.Exception);
             }
-            httpResult = null;
         }
         return speechResultData;
     }

@@ -72,10 +72,7 @@ namespace IxraNex.WebServer
             // base URL that is used for listing.
             var url = Url + "/" + id;
 
-            HttpResult result = new HttpResult();
-
-            
-            result = await HttpHelper.HttpDeleteAsync(url, apiToken);
+            HttpResult result = await HttpHelper.HttpDeleteAsync(url, apiToken);
 
             if (result.Code == 200)
             {

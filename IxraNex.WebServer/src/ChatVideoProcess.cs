@@ -58,14 +58,14 @@ namespace IxraNex.WebServer
             HttpResult result = await HttpHelper.HttpGetAsync(ChatVideoUrl, apiToken);
             if (result.Code == 200)
             {
-                AllConvertedResult summary = JsonHelper.DeserializeObject<AllConvertedResult>(result.JsonStr);
+                AllConvertedResult convertedResult = JsonHelper.DeserializeObject<AllConvertedResult>(result.JsonStr);
                 // A missing data field is only logged, and the method then returns null instead of
                 // throwing.
-                if (summary?.data == null)
+                if (convertedResult?.data == null)
                 {
                     Console.WriteLine("Failed to deserialize JSON or data is null.");
                 }
-                list = summary?.data?.items;
+                list = convertedResult?.data?.items;
             }
             else
             {
@@ -115,16 +115,16 @@ namespace IxraNex.WebServer
                 { Body = result.RequestBody };
             }
 
-            var summary = JsonHelper.DeserializeObject<CreateChatVideoResult>(result.JsonStr);
+            var createResult = JsonHelper.DeserializeObject<CreateChatVideoResult>(result.JsonStr);
             // The server's status is reported in place of the HTTP code; a body that cannot be
-            // parsed leaves summary null and reports the HTTP code.
-            if (summary?.data == null)
+            // parsed leaves createResult null and reports the HTTP code.
+            if (createResult?.data == null)
             {
                 throw new WebServerException(function, result.Error, ChatVideoUrl,
-                    HttpHelper.PostMethod, summary?.status ?? result.Code, result.JsonStr, result.Exception);
+                    HttpHelper.PostMethod, createResult?.status ?? result.Code, result.JsonStr, result.Exception);
             }
 
-            return summary.data;
+            return createResult.data;
         }
         public async Task<GetConversationData> GetConversationDataTask( string taskId)
         {
@@ -224,20 +224,20 @@ namespace IxraNex.WebServer
                     string line;
                     while ((line = await reader.ReadLineAsync()) != null)
                     {
-                        SSEResult json = JsonConvert.DeserializeObject<SSEResult >(line);
+                        SSEResult sseData = JsonConvert.DeserializeObject<SSEResult >(line);
                         // Event "0" carries a text chunk, "1" ends the stream with the final
                         // Message, and "2" is ignored. Any other event type aborts the stream.
-                        switch (json.e)
+                        switch (sseData.e)
                         {
                             case "0":
                                 {
-                                    string answerChunk = json.d.ToObject<string>();
+                                    string answerChunk = sseData.d.ToObject<string>();
                                     OnCharacterReceived?.Invoke(answerChunk);
 
                                 }
                                 break;
                             case "1":
-                                return json.d.ToObject<Message>();
+                                return sseData.d.ToObject<Message>();
                             case "2":
                                 break;
                             default:
@@ -307,11 +307,11 @@ namespace IxraNex.WebServer
 
         }
 
-        public async Task<bool> UpdateTitle(string converstionsId, string titleName)
+        public async Task<bool> UpdateTitle(string conversationId, string titleName)
         {
             // Titles are changed on the conversation URL, while messages are deleted through
             // MessageUrl.
-            string url =  ChatVideoUrl + "/" + converstionsId;
+            string url =  ChatVideoUrl + "/" + conversationId;
 
             var body = new Dictionary<string, object>() { { "title", titleName } };
             HttpResult result = await HttpHelper.HttpPutAsync(url, body, apiToken);
@@ -338,12 +338,12 @@ namespace IxraNex.WebServer
             { Body = result.RequestBody };
         }
 
-        public async Task<bool> DeleteItem(string id, int tpye = 1)
+        public async Task<bool> DeleteItem(string id, int type = 1)
         {
             string url = ChatVideoUrl + "/"+ id;
 
             // The type value is sent in the body of the DELETE request and defaults to 1.
-            var body = new Dictionary<string, object>() { { "type", tpye } };
+            var body = new Dictionary<string, object>() { { "type", type } };
 
             HttpResult result = await HttpHelper.HttpDeleteAsync(url, body, apiToken);
 

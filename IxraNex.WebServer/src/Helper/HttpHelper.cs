@@ -76,9 +76,9 @@ namespace IxraNex.WebServer.Helper
                 var referer = "http://win.native";
                 // Example: Windows 10 with productName "My App" and version "1.2" gives
                 // "Mozilla/5.0 (Windows NT 10.0; MyApp:1.2) HttpClient/4.0.30319.42000".
-                string userAgen = $"Mozilla/5.0 (Windows NT {version}; {productName}:{productVersion}) HttpClient/{clrVersion}";
+                string userAgent = $"Mozilla/5.0 (Windows NT {version}; {productName}:{productVersion}) HttpClient/{clrVersion}";
                 // Headers.Add appends, so calling this twice adds a second User-Agent value.
-                httpClient.DefaultRequestHeaders.Add("User-Agent", userAgen);
+                httpClient.DefaultRequestHeaders.Add("User-Agent", userAgent);
                 httpClient.DefaultRequestHeaders.Add("Referer", referer);
             }
             catch (Exception)
@@ -175,12 +175,12 @@ namespace IxraNex.WebServer.Helper
                 var urlHosts = domains[host];
                 // Hosts are tried in array order, primary first. If every host throws
                 // HttpRequestException, the result of the last host is returned.
-                foreach (var uhost in urlHosts)
+                foreach (var urlHost in urlHosts)
                 {
                     // A new request message is built per attempt because HttpClient refuses to
                     // send the same HttpRequestMessage twice; the content is rebuilt for the same
                     // reason.
-                    var httpRequest = new HttpRequestMessage(method, url.Replace(host, uhost));
+                    var httpRequest = new HttpRequestMessage(method, url.Replace(host, urlHost));
                     if (content != null)
                     {
                         httpRequest.Content = new StringContent(content, Encoding.UTF8, "application/json");
@@ -299,8 +299,7 @@ namespace IxraNex.WebServer.Helper
         {
             try
             {
-                var stream = await httpClient.GetStreamAsync(url);
-                return stream;
+                return await httpClient.GetStreamAsync(url);
             }
             catch
             {

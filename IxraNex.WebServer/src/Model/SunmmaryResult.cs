@@ -48,7 +48,7 @@ namespace IxraNex.WebServer.Model
             public int created_at { get; set; }
             public int updated_at { get; set; }
             /// <summary>
-            /// Another integer timestamp field, like created_at and updated_at.
+            /// Word limit of each speaker's paragraph, as sent when the task was created.
             /// </summary>
             public int truncation_at { get; set; }
             public string url { get; set; }

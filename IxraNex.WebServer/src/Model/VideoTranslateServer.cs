@@ -236,12 +236,10 @@ namespace IxraNex.WebServer.Model
             // arrived.
             int state = 0;
             ResultPara<VideoTranslateData> data = null;
-            string jsonStr = string.Empty;
             HttpResult result = new HttpResult() { Code = -1 };
             var maxRetry = 5;
             int retryCount = 0;
 
-            int status = 0;
             int step = 0;
 
 
@@ -256,7 +254,6 @@ namespace IxraNex.WebServer.Model
                 if (result.Code == (int)HttpStatusCode.OK)
                 {
 
-                    jsonStr = result.JsonStr;
                     data = JsonHelper.DeserializeObject<ResultPara<VideoTranslateData>>(result.JsonStr);
 
                     if (data.status == 200)
@@ -276,9 +273,8 @@ namespace IxraNex.WebServer.Model
                     }
                     else
                     {
-                        status = data.status;
                         throw new WebServerException(function, "data.status is not 200", url, HttpHelper.GetMethod, 
-                         result.Code, result.JsonStr, result.Exception) { ErrorCode = status.ToString() };
+                         result.Code, result.JsonStr, result.Exception) { ErrorCode = data.status.ToString() };
                     }
                 }
                 else
@@ -291,9 +287,8 @@ namespace IxraNex.WebServer.Model
                     retryCount++;
                     if (retryCount == maxRetry)
                     {
-                        status = result.Code;
                         throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, 
-                        result.Code, result.JsonStr, result.Exception) { ErrorCode = status.ToString() };
+                        result.Code, result.JsonStr, result.Exception) { ErrorCode = result.Code.ToString() };
                     }
                 }
 
@@ -308,11 +303,9 @@ namespace IxraNex.WebServer.Model
             {
                 // The failure step, not the state, becomes the ErrorCode, so callers can tell
                 // which stage failed.
-                status = data.data.step;
-
                 throw new WebServerException(function, result.Error, url, HttpHelper.GetMethod, result.Code, result.JsonStr, result.Exception)
                 {
-                    ErrorCode = status.ToString()
+                    ErrorCode = data.data.step.ToString()
                 };
             }
             // Normally non-null here, because the loop can only exit after a successful parse set
@@ -455,9 +448,9 @@ namespace IxraNex.WebServer.Model
 
 
         /// <summary>
-        /// Same polling rules as the subtitle task: 3 s interval, five counted failures above HTTP
-        /// 500, exit on TranslateSucess or a negative state. Unlike the subtitle poll, any negative
-        /// state throws, with the state itself as the ErrorCode.
+        /// Same polling rules as the subtitle task: 3 s interval, five counted failures, exit on
+        /// TranslateSucess or a negative state. Unlike the subtitle poll, any negative state throws,
+        /// with the state itself as the ErrorCode.
         /// </summary>
         public static async Task<TranslateResultData> GetVideoTranslateAudioTaskResult(
             string taskId,
@@ -471,7 +464,6 @@ namespace IxraNex.WebServer.Model
 
             int state = 0;
             ResultPara<TranslateResultData> data = null;
-            string jsonStr = string.Empty;
             HttpResult result = new HttpResult() { Code = -1 };
             var maxRetry = 5;
             int retryCount = 0;
@@ -484,7 +476,6 @@ namespace IxraNex.WebServer.Model
                 if (result.Code == (int)HttpStatusCode.OK)
                 {
 
-                    jsonStr = result.JsonStr;
                     data = JsonHelper.DeserializeObject<ResultPara<TranslateResultData>>(result.JsonStr);
 
                     if (data.status == 200)
@@ -686,7 +677,6 @@ namespace IxraNex.WebServer.Model
 
             int state = 0;
             ResultPara<TranslateResultData> data = null;
-            string jsonStr = string.Empty;
             HttpResult result = new HttpResult() { Code = -1 };
             var maxRetry = 5;
             int retryCount = 0;
@@ -698,7 +688,6 @@ namespace IxraNex.WebServer.Model
                 if (result.Code == (int)HttpStatusCode.OK)
                 {
 
-                    jsonStr = result.JsonStr;
                     data = JsonHelper.DeserializeObject<ResultPara<TranslateResultData>>(result.JsonStr);
 
                     if (data.status == 200)
@@ -790,8 +779,7 @@ namespace IxraNex.WebServer.Model
             };
             // The delete type goes in the request body of the DELETE, not in the URL.
             var url = VideoTranslateUrl + "/" + taskId;
-            HttpResult result = new HttpResult();
-            result = await HttpHelper.HttpDeleteAsync(url, param, apiToken);
+            HttpResult result = await HttpHelper.HttpDeleteAsync(url, param, apiToken);
             if (result.Code == (int)HttpStatusCode.OK)
             {
                 CreateTaskModel deserializeObject = JsonHelper.DeserializeObject<CreateTaskModel>(result.JsonStr);
@@ -906,7 +894,7 @@ namespace IxraNex.WebServer.Model
 
         /// <summary>
         /// Same polling rules as GetVideoTranslateAudioTaskResult: 3 s interval, five counted
-        /// failures above HTTP 500, and any negative state throws.
+        /// failures, and any negative state throws.
         /// </summary>
         private static async Task<TranslateResultData> GetTranslateFullAudioTaskResult(
             string taskId,
@@ -918,7 +906,6 @@ namespace IxraNex.WebServer.Model
 
             int state = 0;
             ResultPara<TranslateResultData> data = null;
-            string jsonStr = string.Empty;
             HttpResult result = new HttpResult() { Code = -1 };
             var maxRetry = 5;
             int retryCount = 0;
@@ -931,7 +918,6 @@ namespace IxraNex.WebServer.Model
                 if (result.Code == (int)HttpStatusCode.OK)
                 {
 
-                    jsonStr = result.JsonStr;
                     data = JsonHelper.DeserializeObject<ResultPara<TranslateResultData>>(result.JsonStr);
 
                     if (data.status == 200)
