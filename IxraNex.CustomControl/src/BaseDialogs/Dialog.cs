@@ -26,7 +26,7 @@ namespace IxraNex.CustomControl.BaseDialogs
         /// Setting the attached DialogParent to true on a Panel makes it the shared host for all
         /// dialogs; the last panel set wins.
         /// </summary>
-        public static readonly DependencyProperty GrowlParentProperty = DependencyProperty.RegisterAttached("DialogParent", typeof(bool), typeof(Dialog), new PropertyMetadata(false, (o, args) =>
+        public static readonly DependencyProperty DialogParentProperty = DependencyProperty.RegisterAttached("DialogParent", typeof(bool), typeof(Dialog), new PropertyMetadata(false, (o, args) =>
          {
              if ((bool)args.NewValue)
              {
@@ -40,12 +40,12 @@ namespace IxraNex.CustomControl.BaseDialogs
 
         public static void SetDialogParent(DependencyObject element, bool value)
         {
-            element.SetValue(GrowlParentProperty, Convert.ToBoolean(value));
+            element.SetValue(DialogParentProperty, value);
         }
 
         public static bool GetDialogParent(DependencyObject element)
         {
-            return (bool)element.GetValue(GrowlParentProperty);
+            return (bool)element.GetValue(DialogParentProperty);
         }
 
         #endregion
@@ -213,11 +213,11 @@ namespace IxraNex.CustomControl.BaseDialogs
                 }
             }
 
-            dialog.isModel = false;
+            dialog.isModal = false;
             LoadUI(dialog, isTrans);
         }
 
-        private bool isModel = true;
+        private bool isModal = true;
 
         /// <summary>
         /// Modal dialogs only end the frame here, and pop the modal count once for the frame;
@@ -226,7 +226,7 @@ namespace IxraNex.CustomControl.BaseDialogs
         /// </summary>
         protected void PopupModal()
         {
-            if (isModel)
+            if (isModal)
             {
                 if (frame != null)
                 {

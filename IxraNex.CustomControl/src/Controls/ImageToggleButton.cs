@@ -50,10 +50,10 @@ namespace IxraNex.CustomControl.Controls
 		/// value whose type differs when the property is registered.
 		/// </summary>
 		public static readonly DependencyProperty ImageHeightProperty =
-			DependencyProperty.Register("ImageHeight", typeof(double), typeof(ImageToggleButton), new PropertyMetadata((double)16d));
+			DependencyProperty.Register("ImageHeight", typeof(double), typeof(ImageToggleButton), new PropertyMetadata(16d));
 
 		public static readonly DependencyProperty ImageWidthProperty =
-			DependencyProperty.Register("ImageWidth", typeof(double), typeof(ImageToggleButton), new PropertyMetadata((double)16d));
+			DependencyProperty.Register("ImageWidth", typeof(double), typeof(ImageToggleButton), new PropertyMetadata(16d));
 
 		public ImageToggleButton()
 		{

@@ -95,7 +95,7 @@ namespace IxraNex.CustomControl.Controls
 
 		public List<TreeViewItem> Menus
 		{
-			get { return (System.Collections.Generic.List<System.Windows.Controls.TreeViewItem>)GetValue(MenusProperty); }
+			get { return (List<TreeViewItem>)GetValue(MenusProperty); }
 			set
 			{
 				SetValue(MenusProperty, value);

@@ -25,7 +25,7 @@ namespace IxraNex.CustomControl.Dialogs
         public static DialogResult ShowDialog(string str, string btn1, string btn2, bool showCancel = true)
         {
             DialogResult result = DialogResult.OK;
-            Application.Current.Dispatcher.Invoke((Action)delegate {
+            Application.Current.Dispatcher.Invoke(delegate {
                 ConvertFailDialog dialog = new ConvertFailDialog();
                 ModalInvoke(dialog, () =>
                 {
@@ -57,7 +57,7 @@ namespace IxraNex.CustomControl.Dialogs
         public static DialogResult ShowDialog2(string str,string str2, string btn1, string btn2, bool showCancel = true)
         {
             DialogResult result = DialogResult.OK;
-            Application.Current.Dispatcher.Invoke((Action)delegate {
+            Application.Current.Dispatcher.Invoke(delegate {
                 ConvertFailDialog dialog = new ConvertFailDialog();
                 ModalInvoke(dialog, () =>
                 {

@@ -22,7 +22,7 @@ namespace IxraNex.CustomControl.Dialogs
         /// </summary>
         public void ShowLoadingDialog(string str, bool showBtnClose = true)
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate {
+            Application.Current.Dispatcher.Invoke(delegate {
                 this.txt.Text = str;
                 btnClose.Visibility = showBtnClose ? Visibility.Visible : Visibility.Collapsed;
                 Invoke(this, false);
@@ -31,7 +31,7 @@ namespace IxraNex.CustomControl.Dialogs
 
         public void CloseDialog()
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate {
+            Application.Current.Dispatcher.Invoke(delegate {
                 // Clears the GIF source before closing so the animation stops and releases its
                 // source.
                 AnimationBehavior.SetSourceUri(imgGif, null);

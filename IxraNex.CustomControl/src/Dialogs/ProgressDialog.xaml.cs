@@ -48,7 +48,6 @@ namespace IxraNex.CustomControl.Dialogs
         /// <returns></returns>
         public DialogResult Show()
         {
-            var result = DialogResult.No;
             Application.Current.Dispatcher.Invoke(new Action(() => {
                 Dialog.Invoke(this, false);
                 // With the button collapsed, a dialog shown this way closes only when code calls
@@ -56,7 +55,7 @@ namespace IxraNex.CustomControl.Dialogs
                 closeBtn.Visibility = Visibility.Collapsed;
             }));
 
-            return result;
+            return DialogResult.No;
         }
         /// <summary>
         /// 模态显示

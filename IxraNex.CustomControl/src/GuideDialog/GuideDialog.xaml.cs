@@ -36,7 +36,7 @@ namespace IxraNex.CustomControl.GuideDialog
         /// </summary>
         public static void ShowDialog(IList<GuideModel> guides,Action callback)
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate {
+            Application.Current.Dispatcher.Invoke(delegate {
                 GuideDialog dialog = new GuideDialog(guides);
                 if (ModalInvoke(dialog, null, true))
                 {
@@ -167,16 +167,16 @@ namespace IxraNex.CustomControl.GuideDialog
                 return;
             }
                    
-            GuideModel guide1 = guides[currentStep];
+            GuideModel nextGuide = guides[currentStep];
 
             if (guide != null)
             {
                 canvas.Children.Clear();
             }
-            if (guide1 != null)
+            if (nextGuide != null)
             {
-                StartGuide(guide1);
-                guide1.Command?.Execute(null);
+                StartGuide(nextGuide);
+                nextGuide.Command?.Execute(null);
             }
         }
 

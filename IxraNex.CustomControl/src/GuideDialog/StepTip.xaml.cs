@@ -67,7 +67,7 @@ namespace IxraNex.CustomControl.GuideDialog
         /// <summary>
         /// Sets DataContext to itself so the XAML bindings read these properties.
         /// </summary>
-        public StepTip(Direction arrowDirection, string title, object tipText, string buttonContent, int currentStep, int TotalStep)
+        public StepTip(Direction arrowDirection, string title, object tipText, string buttonContent, int currentStep, int totalStep)
         {
             InitializeComponent();
             this.DataContext = this;
@@ -82,7 +82,7 @@ namespace IxraNex.CustomControl.GuideDialog
             }
             ButtonContent = buttonContent;
             CurrentStep = currentStep;
-            this.TotalStep = TotalStep;
+            TotalStep = totalStep;
             this.Loaded += StepTip_Loaded;
         }
 
